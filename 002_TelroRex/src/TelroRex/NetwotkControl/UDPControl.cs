@@ -1,0 +1,65 @@
+/*
+ * Sends or receives one UDP multicast datagram per call for the group address and port set at
+ * construction, opening and closing a UdpClient each time.
+ */
+using System.Net;
+using System.Net.Sockets;
+
+namespace TelroRex.NetwotkControl
+{
+	/// <summary>
+	/// UDPControl の概要の説明です。
+	/// </summary>
+	public class UDPControl
+	{
+		private string m_address = null;
+		private int m_port = 0;
+
+		public UDPControl( string address, int port)
+		{
+			m_address = address;
+			m_port = port;
+		}
+
+		// MULTICASTで受信する
+		public byte[] UDPMulticastListen()
+		{
+			IPAddress multIp = IPAddress.Parse( m_address );
+
+			byte[] recv = null;
+
+			UdpClient udp = null;
+
+			udp = new UdpClient();
+			IPEndPoint ipep = new IPEndPoint( multIp, m_port );
+			udp.JoinMulticastGroup( multIp );
+			udp.Connect( ipep );
+			// Receive blocks until a datagram arrives.
+			recv = udp.Receive( ref ipep );
+			udp.Close();
+
+			return( recv );
+		}
+		// MESSAGEの送信を行う
+		public bool UDPMulticastSend( byte[] message )
+		{
+			bool ret_v = false;
+
+			IPAddress multIp = IPAddress.Parse( m_address );	
+
+			UdpClient udp = null;
+
+			udp = new UdpClient();
+			IPEndPoint ipep = new IPEndPoint( multIp, m_port );
+			// The whole array goes as one datagram, and true is returned whenever no exception is
+			// thrown.
+			udp.Send( message, message.Length, ipep );
+			udp.Close();
+
+			ret_v = true;
+
+			return( ret_v );
+		}
+
+	}
+}
