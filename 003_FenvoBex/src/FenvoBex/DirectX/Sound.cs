@@ -525,6 +525,8 @@ namespace FenvoBex.DirectX
         {
             byte[] CaptureData = null;
 
+            // The notify thread and RecordStop both call this: one at a time, or both write the same segment.
+            Monitor.Enter(this);
             try
             {
                 int ReadPos;
@@ -561,6 +563,10 @@ namespace FenvoBex.DirectX
             }
             catch
             {
+            }
+            finally
+            {
+                Monitor.Exit(this);
             }
         }
 
