@@ -66,10 +66,10 @@ namespace FenvoBex.Graphics
 
 		private string GetFileNameStartString(string strFullName)
 		{
-			// Takes the text between the last backslash and the last dot. For example,
-			// "C:\scan\doc.tif" gives point 11 and delimeter 7, so Substring(8, 3) returns "doc".
+			// Takes the text between the last directory separator and the last dot. For example,
+			// on Windows "C:\scan\doc.tif" gives point 11 and delimeter 7, so Substring(8, 3) returns "doc".
 			int point=_ImageFileName.LastIndexOf(".");
-			int delimeter=_ImageFileName.LastIndexOf(@"\");
+			int delimeter=_ImageFileName.LastIndexOf(Path.DirectorySeparatorChar);
 			return _ImageFileName.Substring(delimeter+1,point-delimeter-1);
 		}
 
@@ -82,7 +82,7 @@ namespace FenvoBex.Graphics
 		{
 			// Page files are named folder, base name, zero-based page index and ".TIF", so C:\tmp
 			// with doc.tif gives C:\tmp\doc0.TIF, C:\tmp\doc1.TIF and so on.
-			string newFile=outPutDirectory+@"\" + this.GetFileNameStartString(_ImageFileName);
+			string newFile=outPutDirectory+Path.DirectorySeparatorChar + this.GetFileNameStartString(_ImageFileName);
 			ArrayList files=new ArrayList();
 			try
 			{
@@ -419,7 +419,7 @@ namespace FenvoBex.Graphics
 				ArrayList files=SplitTiffImage(_TempWorkingDir,compressEncoder);
 				// The name is rebuilt exactly as SplitTiffImage builds it, so both formats must
 				// change together.
-				string fileToDelete=string.Format(@"{0}\{1}{2}.TIF",this._TempWorkingDir,this.GetFileNameStartString(this._ImageFileName),pageNumber);
+				string fileToDelete=string.Format("{0}{3}{1}{2}.TIF",this._TempWorkingDir,this.GetFileNameStartString(this._ImageFileName),pageNumber,Path.DirectorySeparatorChar);
 				// ArrayList.Remove compares the strings by value. Page 1 of a three-page doc.tif
 				// leaves doc0 and doc2, and a number with no match removes nothing, so every page
 				// is joined.

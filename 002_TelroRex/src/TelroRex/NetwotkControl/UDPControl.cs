@@ -30,10 +30,11 @@ namespace TelroRex.NetwotkControl
 
 			UdpClient udp = null;
 
-			udp = new UdpClient();
+			// Bound to the group's port; not connected, since a connected socket takes only
+			// datagrams whose source is the group address, which no sender has.
+			udp = new UdpClient( m_port );
 			IPEndPoint ipep = new IPEndPoint( multIp, m_port );
 			udp.JoinMulticastGroup( multIp );
-			udp.Connect( ipep );
 			// Receive blocks until a datagram arrives.
 			recv = udp.Receive( ref ipep );
 			udp.Close();
