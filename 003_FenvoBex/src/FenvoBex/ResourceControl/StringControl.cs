@@ -101,9 +101,9 @@ namespace FenvoBex.ResourceControl
 
 				arrRet = new ArrayList();
 
-				for (; i < j; i++)
+				for (; i <= j; i++)
 				{
-					c = str[i];	
+					c = (i < j) ? str[i] : tag;	// the end of the text closes the last field
 					if(!bMr && c == tag)		// コンマだったら、直前までの文字列で配列に登録
 					{
 						string strttt = str.Substring(k, i - k);
@@ -120,8 +120,6 @@ namespace FenvoBex.ResourceControl
 						bMr = !bMr;
 					}
 				}
-				// Only fields followed by a tag are added, so the text after the last tag is never
-				// returned; "a,b,c" yields two fields, "a" and "b".
 				strRet = (string[]) arrRet.ToArray(typeof(string));
 			}
 			catch(Exception e)
@@ -370,11 +368,9 @@ namespace FenvoBex.ResourceControl
 				// exception when no match fits; that path returns -1.
 				for(i=0;i < src1.Length;i++)
 				{
-					// With length 1 the inner loop never runs, ret stays -1, and a first-byte
-					// match is not reported.
 					if(src1[i+start_index] == src2[0])
 					{
-						for(j=1;j<length;j++)
+						for(j=0;j<length;j++)
 						{
 							if(src1[i+start_index+j] != src2[j])
 							{

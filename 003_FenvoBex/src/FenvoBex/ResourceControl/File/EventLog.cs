@@ -279,10 +279,9 @@ namespace FenvoBex.ResourceControl.File {
         public bool DeleteEvent() {
             bool ret = false;
             try {
-                // The source is removed first and then the log. Deleting the log is called with
-                // the source name, so both steps act on the same name.
+                // The source is removed first and then the log.
                 sDeleteEventSource(m_log.Source, m_log.MachineName);
-                sDeleteEvent(m_log.Source, m_log.MachineName);
+                sDeleteEvent(m_log.Log, m_log.MachineName);
 
                 ret = true;
             }
