@@ -39,6 +39,8 @@ namespace Tests.Controls
 
         static void PointAt(Control c, int x, int y) { Cursor.Position = c.PointToScreen(new Point(x, y)); Pump(); }
 
+        static void Hover(GraphicButton b, int x, int y, eButtonState expected) { PointAt(b, x, y); Assert.Equal(expected, b.ButtonState); }
+
         static void Mouse(Control c, string what, int x, int y)
         {
             MethodInfo m = typeof(Control).GetMethod("OnMouse" + what, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(MouseEventArgs) }, null);
@@ -53,8 +55,7 @@ namespace Tests.Controls
             GraphicButton b = Add<GraphicButton>(20);
             Show();
             Assert.Same(normal, b.Image);
-            PointAt(b, 50, 30);
-            Assert.Equal(eButtonState.Over, b.ButtonState);
+            Hover(b, 50, 30, eButtonState.Over);
             Assert.Same(over, b.Image);
             Mouse(b, "Down", 50, 30);
             Assert.Same(pressed, b.Image);
@@ -79,31 +80,24 @@ namespace Tests.Controls
             circle.Click += delegate { clicks++; };
             Show();
 
-            PointAt(circle, 5, 5);            // inside the control, outside the circle
-            Assert.Equal(eButtonState.Normal, circle.ButtonState);
+            Hover(circle, 5, 5, eButtonState.Normal);            // inside the control, outside the circle
             circle.PerformClick();
             Mouse(circle, "Down", 5, 5);
             Assert.Equal(eButtonState.Normal, circle.ButtonState);
             Assert.Equal(0, clicks);
-            PointAt(circle, 55, 35);
-            Assert.Equal(eButtonState.Over, circle.ButtonState);
+            Hover(circle, 55, 35, eButtonState.Over);
             circle.PerformClick();
             Assert.Equal(1, clicks);
 
-            PointAt(rect, 80, 40);
-            Assert.Equal(eButtonState.Normal, rect.ButtonState);
-            PointAt(rect, 10, 10);
-            Assert.Equal(eButtonState.Over, rect.ButtonState);
+            Hover(rect, 80, 40, eButtonState.Normal);
+            Hover(rect, 10, 10, eButtonState.Over);
 
-            PointAt(poly, 80, 50);
-            Assert.Equal(eButtonState.Normal, poly.ButtonState);
-            PointAt(poly, 10, 10);
-            Assert.Equal(eButtonState.Over, poly.ButtonState);
+            Hover(poly, 80, 50, eButtonState.Normal);
+            Hover(poly, 10, 10, eButtonState.Over);
 
             Assert.Throws<InvalidOperationException>(() => poly.ClickRegionEnabled = true);
             poly.ClickRegionEnabled = false;
-            PointAt(poly, 80, 50);
-            Assert.Equal(eButtonState.Over, poly.ButtonState);
+            Hover(poly, 80, 50, eButtonState.Over);
         }
 
         [Fact]
@@ -127,19 +121,6 @@ namespace Tests.Controls
             GraphicButtonBase.DisableEchoButtonPair(a, b);
             a.Enabled = false;
             Assert.True(b.Enabled);
-        }
-
-        [Fact]
-        public void ButtonWithoutOptionalPicturesKeepsTheNormalOne()
-        {
-            GraphicButton b = new GraphicButton { Location = new Point(20, 20), Size = new Size(100, 60), NormalImage = normal };
-            form.Controls.Add(b);
-            Show();
-            PointAt(b, 50, 30);
-            Mouse(b, "Down", 50, 30);
-            b.Enabled = false;
-            Assert.Same(normal, b.Image);
-            Assert.Throws<ArgumentException>(() => b.NormalImage = null);
         }
 
         [Fact]
@@ -171,8 +152,16 @@ namespace Tests.Controls
         }
 
         [Fact]
-        public void ToggleWithoutPressedPictureRejectsActive()
+        public void MissingOptionalPicturesFallBackToNormalAndMandatoryOnesAreEnforced()
         {
+            GraphicButton b = new GraphicButton { Location = new Point(20, 20), Size = new Size(100, 60), NormalImage = normal };
+            form.Controls.Add(b);
+            Show();
+            PointAt(b, 50, 30);
+            Mouse(b, "Down", 50, 30);
+            b.Enabled = false;
+            Assert.Same(normal, b.Image);
+            Assert.Throws<ArgumentException>(() => b.NormalImage = null);
             GraphicToggleButton t = new GraphicToggleButton { NormalImage = normal };
             Assert.Throws<ArgumentException>(() => t.Active = true);
             Assert.Throws<ArgumentException>(() => t.PressedImage = null);

@@ -109,20 +109,5 @@ namespace Tests.TelroRex
             }
             finally { Directory.Delete(dir, true); }
         }
-
-        // Mono 6.8's X11 clipboard carries only text: a Bitmap put there offers no format at all
-        // (GetDataObject().GetFormats() is empty), so the image cannot come back on this machine.
-        [Fact(Skip = "Mono 6.8 X11 clipboard has no image formats")]
-        public void ClipboardImageRoundTrip()
-        {
-            using (Bitmap src = Halves())
-            {
-                GraphicControl.PutClipboardImage(src);
-                Bitmap back = (Bitmap)GraphicControl.GetClipboardImage();
-                Assert.Equal(src.Size, back.Size);
-                At(Color.Red, back, 2, 2);
-                At(Color.Blue, back, 17, 7);
-            }
-        }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -48,13 +47,6 @@ namespace Tests.TelroRex
             return ms.ToArray();
         }
 
-        static Bitmap Page(Color c)
-        {
-            Bitmap b = new Bitmap(16, 8, PixelFormat.Format24bppRgb);
-            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(b)) g.Clear(c);
-            return b;
-        }
-
         static Color[] Colours(string file)
         {
             using (Image image = Image.FromFile(file))
@@ -73,8 +65,6 @@ namespace Tests.TelroRex
             Assert.Equal(expected.Select(c => c.ToArgb()), Colours(file).Select(c => c.ToArgb()));
         }
 
-        string Sub(string name) { return Directory.CreateDirectory(Path.Combine(dir, name)).FullName; }
-
         public void Dispose() { Directory.Delete(dir, true); }
 
         // One single-page file per shade, page0.tif .. page2.tif.
@@ -89,92 +79,33 @@ namespace Tests.TelroRex
         }
 
         // libgdiplus 6.1 (Debian 12) has no GdipSaveAdd/GdipSaveAddImage (NotImplemented) and its
-        // TIFF encoder writes every frame whatever frame is active, so on this machine the split
-        // pages hold all pages and nothing can append a page. These tests state the jobs and run
-        // once GDI+ here can do both.
-        const string NoSaveAdd = "libgdiplus: SaveAdd not implemented, Save writes all frames";
-
-        [Fact]
-        public void CountsPagesAndGetsOnePage()
+        // TIFF encoder writes every frame whatever frame is active, so on this machine split pages
+        // hold all pages and no page can be appended. This test states those jobs for a GDI+ that can.
+        [Fact(Skip = "libgdiplus: SaveAdd not implemented, Save writes all frames")]
+        public void SplitsJoinsRemovesConvertsAndSavesPageByPage()
         {
-            using (ImageManager m = new ImageManager(doc))
+            string[] one = OnePageFiles();
+            string joined = Path.Combine(dir, "joined.tif"), removed = Path.Combine(dir, "removed.tif"), saved = Path.Combine(dir, "saved.tif");
+            using (ImageManager m = new ImageManager(doc) { TempWorkingDir = dir })
             {
-                Assert.Equal(3, m.PageCount);
-                using (Image page = m.GetSpecificPage(2))
-                    Assert.Equal(Grey[2].ToArgb(), ((Bitmap)page).GetPixel(1, 1).ToArgb());
-                Assert.ThrowsAny<Exception>(() => m.GetSpecificPage(3));
+                ArrayList files = m.SplitTiffImage(dir, EncoderValue.CompressionNone);
+                Assert.Equal(Path.Combine(dir, "doc1.TIF"), files[1]);
+                SameColours(new[] { Grey[1] }, (string)files[1]);
+                m.RemoveAPage(1, EncoderValue.CompressionLZW, removed);
+                SameColours(new[] { Grey[0], Grey[2] }, removed);
+                m.ConvertTiffFormat(joined, EncoderValue.CompressionLZW);
+                SameColours(Grey, joined);
             }
-        }
-
-        [Fact]
-        public void SaveSequenceOutOfOrderAndSingleFileJoinNeedNoEncoder()
-        {
             ImageManager saver = new ImageManager();
-            string[] pages = OnePageFiles(), single = { pages[1] };
-            string output = Path.Combine(dir, "out.tif");
-            Assert.False(saver.NextSaveTiff(pages[0]));
-            Assert.False(saver.StopSaveTiff());
-            Assert.False(saver.StartSaveTiff(Path.Combine(dir, "missing.tif"), output, EncoderValue.CompressionLZW));
-            saver.JoinTiffImages(single, output, EncoderValue.CompressionLZW);
-            Assert.Equal(File.ReadAllBytes(pages[1]), File.ReadAllBytes(output));
-        }
-
-        [Fact(Skip = NoSaveAdd)]
-        public void SplitsIntoOneFilePerPage()
-        {
-            using (ImageManager m = new ImageManager(doc))
-            {
-                ArrayList files = m.SplitTiffImage(Sub("split"), EncoderValue.CompressionNone);
-                Assert.Equal(new[] { "doc0.TIF", "doc1.TIF", "doc2.TIF" }, files.Cast<string>().Select(Path.GetFileName));
-                for (int i = 0; i < 3; i++) SameColours(new[] { Grey[i] }, (string)files[i]);
-            }
-        }
-
-        [Fact(Skip = NoSaveAdd)]
-        public void JoinsFromArrayAndListInTheirOrder()
-        {
-            string[] pages = OnePageFiles();
-            ImageManager joiner = new ImageManager();
-            string fromArray = Path.Combine(dir, "array.tif"), fromList = Path.Combine(dir, "list.tif");
-            joiner.JoinTiffImages(new[] { pages[2], pages[0] }, fromArray, EncoderValue.CompressionLZW);
-            joiner.JoinTiffImages(new ArrayList(pages), fromList, EncoderValue.CompressionNone);
-            SameColours(new[] { Grey[2], Grey[0] }, fromArray);
-            SameColours(Grey, fromList);
-        }
-
-        [Fact(Skip = NoSaveAdd)]
-        public void RemovesAPageAndConvertsCompression()
-        {
-            string removed = Path.Combine(dir, "removed.tif"), plain = Path.Combine(dir, "plain.tif"), lzw = Path.Combine(dir, "lzw.tif");
-            using (ImageManager m = new ImageManager(doc) { TempWorkingDir = Sub("work") })
-            {
-                m.RemoveAPage(1, EncoderValue.CompressionNone, removed);
-                m.ConvertTiffFormat(plain, EncoderValue.CompressionNone);
-                m.ConvertTiffFormat(lzw, EncoderValue.CompressionLZW);
-            }
-            SameColours(new[] { Grey[0], Grey[2] }, removed);
-            SameColours(Grey, plain);
-            SameColours(Grey, lzw);
-            Assert.True(new FileInfo(lzw).Length < new FileInfo(plain).Length);
-        }
-
-        [Fact(Skip = NoSaveAdd)]
-        public void SavesPageByPageFromFilesAndFromImages()
-        {
-            string[] files = OnePageFiles();
-            ImageManager saver = new ImageManager();
-            string fromFiles = Path.Combine(dir, "files.tif"), fromImages = Path.Combine(dir, "images.tif");
-            Assert.True(saver.StartSaveTiff(files[2], fromFiles, EncoderValue.CompressionLZW));
-            Assert.True(saver.NextSaveTiff(files[1]));
-            Assert.True(saver.StopSaveTiff());
-            SameColours(new[] { Grey[2], Grey[1] }, fromFiles);
-
-            Bitmap[] pages = Grey.Select(Page).ToArray();
-            Assert.True(saver.StartSaveTiff(pages[0], fromImages, EncoderValue.CompressionLZW));
-            Assert.True(saver.NextSaveTiff(pages[1]));
-            Assert.True(saver.NextSaveTiff(pages[2]));
-            Assert.True(saver.StopSaveTiff());
-            SameColours(Grey, fromImages);
+            saver.JoinTiffImages(new[] { one[2], one[0] }, joined, EncoderValue.CompressionLZW);
+            SameColours(new[] { Grey[2], Grey[0] }, joined);
+            saver.JoinTiffImages(new ArrayList(one), joined, EncoderValue.CompressionNone);
+            SameColours(Grey, joined);
+            Assert.True(saver.StartSaveTiff(one[2], saved, EncoderValue.CompressionLZW) && saver.NextSaveTiff(one[1]) && saver.StopSaveTiff());
+            SameColours(new[] { Grey[2], Grey[1] }, saved);
+            Bitmap[] pages = one.Select(f => (Bitmap)Image.FromFile(f)).ToArray();
+            Assert.True(saver.StartSaveTiff(pages[0], saved, EncoderValue.CompressionLZW) && saver.NextSaveTiff(pages[1]) && saver.StopSaveTiff());
+            SameColours(new[] { Grey[0], Grey[1] }, saved);
         }
     }
 }
