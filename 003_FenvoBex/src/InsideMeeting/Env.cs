@@ -440,7 +440,7 @@ namespace InsideMeeting
 				}
 
 				//設定されているミキサー選択されているディバイスを取得する
-				selected_device = m_parent.m_ini.GetRegistry( RegistryControl.HKEY_TYPE.DEF_HKEY_LOCAL_MACHINE, "Software\\InsideMeeting for Skype", "MIXER_NAME" );
+				selected_device = m_parent.m_ini.GetRegistry( RegistryControl.HKEY_TYPE.DEF_HKEY_LOCAL_MACHINE, "Software\\InsideMeeting", "MIXER_NAME" );
 
 				//Mixerコントロールを列挙
 				controlList = m_parent.m_mixer.GetControlList();

@@ -11,11 +11,10 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using Capsule = FenvoBex.ResourceControl.CapsuleCClass;
 using Norlalio.Network.IPVoice;
-using FenvoBex.Resource;
+using FenvoBex.ResourceManager;
 using FenvoBex.FormControl;
 using FenvoBex.ResourceControl;
 using FenvoBex.Capture;
-using FenvoBex.Boot;
 using FenvoBex.Graphics;
 using FenvoBex.Multimedia;
 using FenvoBex.DirectX;
@@ -246,7 +245,7 @@ namespace InsideMeeting
 			ControlList[] list = null;
 
 			this.m_ini = new FenvoBex.ResourceControl.Env.RegistryControl();
-			mixer_name = this.m_ini.GetRegistry(FenvoBex.ResourceControl.Env.RegistryControl.HKEY_TYPE.DEF_HKEY_LOCAL_MACHINE,"Software\\InsideMeeting for Skype","MIXER_NAME");
+			mixer_name = this.m_ini.GetRegistry(FenvoBex.ResourceControl.Env.RegistryControl.HKEY_TYPE.DEF_HKEY_LOCAL_MACHINE,"Software\\InsideMeeting","MIXER_NAME");
 			// A missing or empty registry value falls back to the prefix "M".
 			if(mixer_name == null) {
 				mixer_name = "M";
