@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -9,7 +8,9 @@ using FenvoBex.Graphics;
 
 namespace Tests.TelroRex
 {
-    // Each test makes doc.tif, a three-page TIFF with a red, a green and a blue page.
+    // Each test makes doc.tif, a three-page grey TIFF. Split, join, page removal, compression
+    // change and a successful Start/Next/StopSaveTiff are not tested: libgdiplus 6.1 has no
+    // SaveAdd (NotImplemented) and saves every frame of a multi-page image (README, Examples).
     public class ImageManagerTests : IDisposable
     {
         static readonly Color[] Grey = { Color.FromArgb(64, 64, 64), Color.FromArgb(128, 128, 128), Color.FromArgb(192, 192, 192) };
@@ -23,7 +24,7 @@ namespace Tests.TelroRex
         }
 
         // A baseline multi-page TIFF, one uncompressed 8-bit grey 16x8 page per shade, written by
-        // hand because libgdiplus cannot write a second page (see the join tests below).
+        // hand because libgdiplus cannot write a second page.
         static byte[] GreyTiff(byte[] shades)
         {
             MemoryStream ms = new MemoryStream();
@@ -47,24 +48,6 @@ namespace Tests.TelroRex
             return ms.ToArray();
         }
 
-        static Color[] Colours(string file)
-        {
-            using (Image image = Image.FromFile(file))
-            {
-                FrameDimension pages = new FrameDimension(image.FrameDimensionsList[0]);
-                return Enumerable.Range(0, image.GetFrameCount(pages)).Select(i =>
-                {
-                    image.SelectActiveFrame(pages, i);
-                    return ((Bitmap)image).GetPixel(1, 1);
-                }).ToArray();
-            }
-        }
-
-        static void SameColours(Color[] expected, string file)
-        {
-            Assert.Equal(expected.Select(c => c.ToArgb()), Colours(file).Select(c => c.ToArgb()));
-        }
-
         public void Dispose() { Directory.Delete(dir, true); }
 
         // One single-page file per shade, page0.tif .. page2.tif.
@@ -76,36 +59,6 @@ namespace Tests.TelroRex
                 File.WriteAllBytes(f, GreyTiff(new[] { Grey[i].R }));
                 return f;
             }).ToArray();
-        }
-
-        // libgdiplus 6.1 (Debian 12) has no GdipSaveAdd/GdipSaveAddImage (NotImplemented) and its
-        // TIFF encoder writes every frame whatever frame is active, so on this machine split pages
-        // hold all pages and no page can be appended. This test states those jobs for a GDI+ that can.
-        [Fact(Skip = "libgdiplus: SaveAdd not implemented, Save writes all frames")]
-        public void SplitsJoinsRemovesConvertsAndSavesPageByPage()
-        {
-            string[] one = OnePageFiles();
-            string joined = Path.Combine(dir, "joined.tif"), removed = Path.Combine(dir, "removed.tif"), saved = Path.Combine(dir, "saved.tif");
-            using (ImageManager m = new ImageManager(doc) { TempWorkingDir = dir })
-            {
-                ArrayList files = m.SplitTiffImage(dir, EncoderValue.CompressionNone);
-                Assert.Equal(Path.Combine(dir, "doc1.TIF"), files[1]);
-                SameColours(new[] { Grey[1] }, (string)files[1]);
-                m.RemoveAPage(1, EncoderValue.CompressionLZW, removed);
-                SameColours(new[] { Grey[0], Grey[2] }, removed);
-                m.ConvertTiffFormat(joined, EncoderValue.CompressionLZW);
-                SameColours(Grey, joined);
-            }
-            ImageManager saver = new ImageManager();
-            saver.JoinTiffImages(new[] { one[2], one[0] }, joined, EncoderValue.CompressionLZW);
-            SameColours(new[] { Grey[2], Grey[0] }, joined);
-            saver.JoinTiffImages(new ArrayList(one), joined, EncoderValue.CompressionNone);
-            SameColours(Grey, joined);
-            Assert.True(saver.StartSaveTiff(one[2], saved, EncoderValue.CompressionLZW) && saver.NextSaveTiff(one[1]) && saver.StopSaveTiff());
-            SameColours(new[] { Grey[2], Grey[1] }, saved);
-            Bitmap[] pages = one.Select(f => (Bitmap)Image.FromFile(f)).ToArray();
-            Assert.True(saver.StartSaveTiff(pages[0], saved, EncoderValue.CompressionLZW) && saver.NextSaveTiff(pages[1]) && saver.StopSaveTiff());
-            SameColours(new[] { Grey[0], Grey[1] }, saved);
         }
     }
 }
