@@ -951,37 +951,28 @@ namespace FenvoBex.Multimedia
 			public string szName;      // text of setting
 		}
 		//-----------------------------------------
-		[StructLayout(LayoutKind.Explicit)]
+		[StructLayout(LayoutKind.Sequential)]
 		public struct MIXERCONTROL
 		{
-			[FieldOffset(0)]
 			public UInt32 cbStruct;
-			[FieldOffset(4)]
 			public UInt32 dwControlID;		// unique control id for mixer device
-			[FieldOffset(8)]
 			public UInt32 dwControlType;	// MIXERCONTROL_CONTROLTYPE_xxx
-			[FieldOffset(12)]
 			public UInt32 fdwControl;		// MIXERCONTROL_CONTROLF_xxx
-			[FieldOffset(16)]
 			public UInt32 cMultipleItems;	// if MIXERCONTROL_CONTROLF_MULTIPLE set
 			/// <summary>
 			/// Without a CharSet the strings marshal as one byte per character: 20 + 16 = 36 for
 			/// szName, 36 + 64 = 100 for Bounds, and 100 + 24 = 124 for Metrics. Changing the
 			/// character set would move every offset after 20.
 			/// </summary>
-			[FieldOffset(20)]
 			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = MIXER_SHORT_NAME_CHARS)]
 			public string szShortName;
-			[FieldOffset(36)]
 			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = MIXER_LONG_NAME_CHARS)]
 			public string szName;
 			/// <summary>
 			/// Bounds and Metrics are each 24 bytes, six UInt32 values, so the whole struct
 			/// marshals to 148 bytes. This is the size given to winmm as cbmxctrl.
 			/// </summary>
-			[FieldOffset(100)]
 			public MIXERCONTROL_BOUNDS Bounds;
-			[FieldOffset(124)]
 			public MIXERCONTROL_METRICS Metrics;
 		}
 		//-----------------------------------------

@@ -11,7 +11,7 @@ namespace FenvoBex.ResourceControl.File
     {
         // Windows API の宣言
         [DllImport( "kernel32.dll", EntryPoint = "GetPrivateProfileString" )]
-        public static extern uint GetPrivateProfileString( string lpApplicationName, string lpEntryName, string lpDefault, StringBuilder lpReturnedString, uint nSize, string lpFileName );
+        public static extern uint GetPrivateProfileString( string lpApplicationName, string lpEntryName, string lpDefault, byte[] lpReturnedString, uint nSize, string lpFileName );
 
         /// <summary>
         /// A return of zero means failure. Passing null for the key deletes the key, and null for
@@ -242,15 +242,13 @@ namespace FenvoBex.ResourceControl.File
         /// </summary>
         private string z_GetString( string psSection, string psKey, string psDefault )
         {
-            // The capacity and the maximum capacity are the same, so the builder cannot grow
-            // beyond the size passed to the API.
-            StringBuilder sb = new StringBuilder( m_buffer_length, m_buffer_length );
+            // A byte buffer keeps the NUL-separated key and section lists whole (a StringBuilder
+            // comes back cut at the first NUL); the returned length says where the text ends.
+            byte[] buf = new byte[ m_buffer_length ];
 
-            // The returned length is ignored. ToString is used as is, which works for single
-            // values because the text ends at the first NUL.
-            GetPrivateProfileString( psSection, psKey, psDefault, sb, (uint)m_buffer_length, m_file_name );
+            uint len = GetPrivateProfileString( psSection, psKey, psDefault, buf, (uint)m_buffer_length, m_file_name );
 
-            return sb.ToString();
+            return Encoding.Default.GetString( buf, 0, (int)len ).TrimEnd( '\0' );
         }
     }
 }
