@@ -69,9 +69,9 @@ static int registered_id(const char *suffix)
 
 static struct {
     void *(*get_root_domain)(void);
-    void *(*thread_attach)(void *);
-    void *(*thread_current)(void);
-    void (*thread_detach)(void *);
+    void *(*domain_get)(void);
+    void *(*attach_coop)(void *, void **);
+    void (*detach_coop)(void *, void **);
     void *(*image_loaded)(const char *);
     void *(*class_from_name)(void *, const char *, const char *);
     void *(*method_from_name)(void *, const char *, int);
@@ -80,7 +80,17 @@ static struct {
     void *post_method;
 } mono;
 static pthread_mutex_t mono_lock = PTHREAD_MUTEX_INITIALIZER;
-static __thread int mono_attached;
+static int mono_ready(void);
+static void *window_domain; /* the application domain the windows' code last called from */
+
+/* Called from the exported functions: managed callers run in the windows' domain, which need not
+ * be the root domain (a test runner's domain, for example). */
+static void note_domain(void)
+{
+    void *domain = mono_ready() ? mono.domain_get() : NULL;
+    if (domain != NULL)
+        window_domain = domain;
+}
 
 /* The runtime may be linked into the mono executable itself, so its functions are looked up in
  * the process rather than linked from a second copy of libmonosgen. */
@@ -89,15 +99,14 @@ static int mono_ready(void)
     pthread_mutex_lock(&mono_lock);
     if (mono.runtime_invoke == NULL) {
         mono.get_root_domain = dlsym(RTLD_DEFAULT, "mono_get_root_domain");
-        mono.thread_attach = dlsym(RTLD_DEFAULT, "mono_thread_attach");
-        mono.thread_current = dlsym(RTLD_DEFAULT, "mono_thread_current");
-        mono.thread_detach = dlsym(RTLD_DEFAULT, "mono_thread_detach");
+        mono.domain_get = dlsym(RTLD_DEFAULT, "mono_domain_get");
+        mono.attach_coop = dlsym(RTLD_DEFAULT, "mono_threads_attach_coop");
+        mono.detach_coop = dlsym(RTLD_DEFAULT, "mono_threads_detach_coop");
         mono.image_loaded = dlsym(RTLD_DEFAULT, "mono_image_loaded");
         mono.class_from_name = dlsym(RTLD_DEFAULT, "mono_class_from_name");
         mono.method_from_name = dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
         mono.object_unbox = dlsym(RTLD_DEFAULT, "mono_object_unbox");
-        if (mono.get_root_domain && mono.thread_attach && mono.thread_current && mono.thread_detach
-            && mono.image_loaded && mono.class_from_name && mono.method_from_name && mono.object_unbox)
+        if (mono.get_root_domain && mono.domain_get && mono.attach_coop && mono.detach_coop && mono.image_loaded && mono.class_from_name && mono.method_from_name && mono.object_unbox)
             mono.runtime_invoke = dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
     }
     pthread_mutex_unlock(&mono_lock);
@@ -106,13 +115,18 @@ static int mono_ready(void)
 
 int stub_post_message(intptr_t hwnd, uint32_t msg, intptr_t wparam, intptr_t lparam)
 {
-    void *args[4], *exc = NULL, *ret;
+    void *args[4], *exc = NULL, *ret = NULL, *domain, *cookie, *dummy;
     int32_t message = (int32_t)msg;
+    int ok = 0;
 
     if (hwnd == 0 || !mono_ready())
         return 0;
-    mono.thread_attach(mono.get_root_domain());
-    mono_attached = 1;
+    domain = mono.domain_get();
+    if (domain == NULL)
+        domain = window_domain != NULL ? window_domain : mono.get_root_domain();
+    /* Attaches a foreign thread (as a background thread) and enters GC-unsafe mode for the call,
+     * then leaves it again, so a thread blocked later in native code never holds up the GC. */
+    cookie = mono.attach_coop(domain, &dummy);
     pthread_mutex_lock(&mono_lock);
     if (mono.post_method == NULL) {
         void *image = mono.image_loaded("System.Windows.Forms");
@@ -120,16 +134,16 @@ int stub_post_message(intptr_t hwnd, uint32_t msg, intptr_t wparam, intptr_t lpa
         mono.post_method = klass ? mono.method_from_name(klass, "PostMessage", 4) : NULL;
     }
     pthread_mutex_unlock(&mono_lock);
-    if (mono.post_method == NULL)
-        return 0;
-    args[0] = &hwnd;
-    args[1] = &message;
-    args[2] = &wparam;
-    args[3] = &lparam;
-    ret = mono.runtime_invoke(mono.post_method, NULL, args, &exc);
-    if (exc != NULL || ret == NULL)
-        return 0;
-    return *(uint8_t *)mono.object_unbox(ret) ? 1 : 0;
+    if (mono.post_method != NULL) {
+        args[0] = &hwnd;
+        args[1] = &message;
+        args[2] = &wparam;
+        args[3] = &lparam;
+        ret = mono.runtime_invoke(mono.post_method, NULL, args, &exc);
+        ok = exc == NULL && ret != NULL && *(uint8_t *)mono.object_unbox(ret);
+    }
+    mono.detach_coop(cookie, &dummy);
+    return ok;
 }
 
 /* Other messages to a window (WM_GETICON ...) are answered by capture.c when it is built in. */
@@ -145,6 +159,7 @@ struct conn {
     int32_t handle;         /* the handle standing for its call client */
     int fd;
     int closing;
+    struct rbuf { char data[4096]; size_t pos, len; } in;
     struct conn *next;
 };
 
@@ -226,15 +241,20 @@ static int send_line(int fd, const char *text, size_t n)
 }
 
 /* Reads one line into buf (escapes undone), growing it; 0 at end of stream. */
-static int read_line(int fd, char **buf, size_t *cap)
+static int read_line(int fd, struct rbuf *rb, char **buf, size_t *cap)
 {
     size_t n = 0;
     int esc = 0;
     char c;
     for (;;) {
-        ssize_t r = recv(fd, &c, 1, 0);
-        if (r <= 0)
-            return 0;
+        if (rb->pos == rb->len) {
+            ssize_t r = recv(fd, rb->data, sizeof rb->data, 0);
+            if (r <= 0)
+                return 0;
+            rb->pos = 0;
+            rb->len = (size_t)r;
+        }
+        c = rb->data[rb->pos++];
         if (c == '\n' && !esc)
             break;
         if (esc) {
@@ -286,7 +306,7 @@ static void *reader(void *arg)
     char *line = NULL;
     size_t cap = 0;
 
-    while (read_line(c->fd, &line, &cap)) {
+    while (read_line(c->fd, &c->in, &line, &cap)) {
         size_t len = strlen(line);
         struct copydata *cd = new_block(sizeof(struct copydata) + len + 3);
         if (cd == NULL)
@@ -304,8 +324,6 @@ static void *reader(void *arg)
         stub_post_message(c->hwnd, (uint32_t)registered_id("ControlAPIAttach"), 0, ATTACH_NOT_AVAILABLE);
     close(c->fd);
     free(c);
-    if (mono_attached)
-        mono.thread_detach(mono.thread_current());
     return NULL;
 }
 
@@ -316,10 +334,10 @@ static int discover(intptr_t hwnd)
     const char *port = getenv("CALLCLIENT_STUB_PORT");
     struct sockaddr_in addr;
     struct timeval tv = { 5, 0 }, none = { 0, 0 };
-    struct conn *c, *old;
+    struct conn *c = calloc(1, sizeof *c), *old;
     char *reply = NULL;
     size_t cap = 0;
-    int fd, status = ATTACH_REFUSED;
+    int status = ATTACH_REFUSED;
     pthread_t th;
     pthread_attr_t attr;
     char hello[300];
@@ -333,6 +351,25 @@ static int discover(intptr_t hwnd)
     addr.sin_port = htons((uint16_t)(port && *port ? atoi(port) : 47800));
     addr.sin_addr.s_addr = htonl(INADDR_LOOPBACK);
 
+    if (c == NULL || (c->fd = socket(AF_INET, SOCK_STREAM, 0)) < 0) {
+        free(c);
+        return 0;
+    }
+    c->hwnd = hwnd;
+    setsockopt(c->fd, SOL_SOCKET, SO_RCVTIMEO, &tv, sizeof tv);
+    snprintf(hello, sizeof hello, "HELLO %.256s", user);
+    if (connect(c->fd, (struct sockaddr *)&addr, sizeof addr) != 0 || !send_line(c->fd, hello, strlen(hello))
+        || !read_line(c->fd, &c->in, &reply, &cap)) {
+        free(reply);
+        close(c->fd);
+        free(c);
+        return 0;
+    }
+    setsockopt(c->fd, SOL_SOCKET, SO_RCVTIMEO, &none, sizeof none);
+    if (strncmp(reply, "ATTACH ", 7) == 0)
+        status = atoi(reply + 7);
+    free(reply);
+
     /* A window that attaches again leaves its earlier client. */
     pthread_mutex_lock(&conns_lock);
     for (old = conns; old != NULL; old = old->next)
@@ -340,42 +377,24 @@ static int discover(intptr_t hwnd)
             old->closing = 1;
             shutdown(old->fd, SHUT_RDWR);
         }
-    pthread_mutex_unlock(&conns_lock);
-
-    fd = socket(AF_INET, SOCK_STREAM, 0);
-    if (fd < 0)
-        return 0;
-    setsockopt(fd, SOL_SOCKET, SO_RCVTIMEO, &tv, sizeof tv);
-    snprintf(hello, sizeof hello, "HELLO %.256s", user);
-    if (connect(fd, (struct sockaddr *)&addr, sizeof addr) != 0 || !send_line(fd, hello, strlen(hello))
-        || !read_line(fd, &reply, &cap)) {
-        free(reply);
-        close(fd);
-        return 0;
+    if (status == ATTACH_SUCCESS) {
+        c->handle = next_handle++;
+        c->next = conns;
+        conns = c;
     }
-    setsockopt(fd, SOL_SOCKET, SO_RCVTIMEO, &none, sizeof none);
-    if (strncmp(reply, "ATTACH ", 7) == 0)
-        status = atoi(reply + 7);
-    free(reply);
+    pthread_mutex_unlock(&conns_lock);
     if (status != ATTACH_SUCCESS) {
-        close(fd);
+        close(c->fd);
+        free(c);
         stub_post_message(hwnd, (uint32_t)registered_id("ControlAPIAttach"), 0, status);
         return 1;
     }
-    c = calloc(1, sizeof *c);
-    c->hwnd = hwnd;
-    c->fd = fd;
-    pthread_mutex_lock(&conns_lock);
-    c->handle = next_handle++;
-    c->next = conns;
-    conns = c;
-    pthread_mutex_unlock(&conns_lock);
     stub_post_message(hwnd, (uint32_t)registered_id("ControlAPIAttach"), c->handle, ATTACH_SUCCESS);
     pthread_attr_init(&attr);
     pthread_attr_setdetachstate(&attr, PTHREAD_CREATE_DETACHED);
     if (pthread_create(&th, &attr, reader, c) != 0) {
         remove_conn(c);
-        close(fd);
+        close(c->fd);
         free(c);
     }
     pthread_attr_destroy(&attr);
@@ -398,6 +417,7 @@ static int to_client(int32_t handle, const char *text, size_t n)
 /* lParam is a COPYDATASTRUCT (dwData, cbData, lpData). */
 int SendMessage(int32_t hwnd, uint32_t msg, int32_t wparam, void *lparam)
 {
+    note_domain();
     if (hwnd == HWND_BROADCAST) {
         int id = registered_id("ControlAPIDiscover");
         return id != 0 && msg == (uint32_t)id ? discover(wparam) : 0;
@@ -412,6 +432,7 @@ int SendMessage(int32_t hwnd, uint32_t msg, int32_t wparam, void *lparam)
 int PostMessage(int32_t hwnd, uint32_t msg, int32_t wparam, void *lparam)
 {
     struct conn *c;
+    note_domain();
     pthread_mutex_lock(&conns_lock);
     c = find_conn(hwnd);
     pthread_mutex_unlock(&conns_lock);
@@ -426,6 +447,7 @@ int PostMessage(int32_t hwnd, uint32_t msg, int32_t wparam, void *lparam)
 intptr_t SendMessageTimeout(intptr_t hwnd, uint32_t msg, intptr_t wparam, intptr_t lparam,
                             uint32_t flags, uint32_t timeout, void *result)
 {
+    note_domain();
     if (msg == WM_COPYDATA) {
         struct copydata *cd = (struct copydata *)lparam;
         intptr_t ok = cd != NULL && cd->data != NULL && to_client((int32_t)hwnd, cd->data, strlen(cd->data));
