@@ -658,6 +658,7 @@ intptr_t WindowFromPoint(POINT pt)
  * API; the runtime may be linked into the mono executable, so it is looked up in the process. */
 static struct {
     void *(*root_domain)(void);
+    void *(*domain_get)(void);
     void *(*thread_attach)(void *);
     void *(*image_loaded)(const char *);
     void *(*class_from_name)(void *, const char *, const char *);
@@ -681,11 +682,12 @@ static int xplatui_ready(void)
     pthread_mutex_lock(&lock);
     if (mono.invoke == NULL) {
         mono.root_domain = dlsym(RTLD_DEFAULT, "mono_get_root_domain");
+        mono.domain_get = dlsym(RTLD_DEFAULT, "mono_domain_get");
         mono.thread_attach = dlsym(RTLD_DEFAULT, "mono_thread_attach");
         mono.image_loaded = dlsym(RTLD_DEFAULT, "mono_image_loaded");
         mono.class_from_name = dlsym(RTLD_DEFAULT, "mono_class_from_name");
         mono.method_from_name = dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
-        if (mono.root_domain && mono.thread_attach && mono.image_loaded && mono.class_from_name
+        if (mono.root_domain && mono.domain_get && mono.thread_attach && mono.image_loaded && mono.class_from_name
             && mono.method_from_name)
             mono.invoke = dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
     }
@@ -701,7 +703,10 @@ static int xplatui_ready(void)
     pthread_mutex_unlock(&lock);
     if (mono.info == NULL || mono.grab == NULL || mono.ungrab == NULL)
         return 0;
-    mono.thread_attach(mono.root_domain());
+    /* A managed caller stays in its own application domain, where its forms and XplatUI's
+     * driver live (a test host runs tests in another domain than the root one). */
+    if (mono.domain_get() == NULL)
+        mono.thread_attach(mono.root_domain());
     return 1;
 }
 

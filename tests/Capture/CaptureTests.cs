@@ -1,10 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using FenvoBex.ResourceControl;
+using Capsule = FenvoBex.ResourceControl.CapsuleCClass;
 
 namespace Tests.Capture
 {
@@ -106,6 +109,79 @@ namespace Tests.Capture
                 }
                 Assert.Null(FenvoBex.Capture.Capture.GetWindowSmallIconAsBitmap((int)without.Handle));
             }
+        }
+
+        // The finder as frmMain drives it: a press on the picture takes the capture for the form,
+        // whose WndProc then follows the real pointer over another program's window and frames it.
+        class FinderForm : Form
+        {
+            public PictureBox Finder = new PictureBox { Location = new Point(10, 10), Size = new Size(32, 32) };
+            public IntPtr Picked;
+            public bool Released;
+            public int MovesOutside;
+
+            public FinderForm()
+            {
+                StartPosition = FormStartPosition.Manual; Location = new Point(700, 100); Size = new Size(200, 200);
+                Controls.Add(Finder);
+                Finder.MouseDown += (s, e) => Capsule.Platform_Win32.SetCapture(Handle);
+            }
+
+            protected override void WndProc(ref Message m)
+            {
+                IntPtr h = m.Msg == Capsule.WM_MOUSEMOVE ? Capsule.Platform_Win32.WindowFromPoint(Cursor.Position) : IntPtr.Zero;
+                if (h != IntPtr.Zero && !Bounds.Contains(Cursor.Position))
+                {
+                    MovesOutside++;
+                    if (Picked != IntPtr.Zero && Picked != h) WindowHighlighter.Refresh(Picked);
+                    Picked = h;
+                    WindowHighlighter.Highlight(h);
+                }
+                if (m.Msg == Capsule.WM_LBUTTONUP) { Released = true; Capsule.Platform_Win32.ReleaseCapture(); }
+                base.WndProc(ref m);
+            }
+        }
+
+        [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
+        [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
+        [DllImport("libX11.so.6")] static extern int XSync(IntPtr display, bool discard);
+        [DllImport("libXtst.so.6")] static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, IntPtr delay);
+        [DllImport("libXtst.so.6")] static extern int XTestFakeButtonEvent(IntPtr display, int button, bool press, IntPtr delay);
+
+        static void Pump()
+        {
+            for (int i = 0; i < 30; i++) { Application.DoEvents(); Thread.Sleep(10); }
+        }
+
+        [Fact]
+        public void Finder_FollowsThePointerOverAnotherWindow_FramesIt_AndEndsOnRelease()
+        {
+            IntPtr x = XOpenDisplay(IntPtr.Zero);
+            try
+            {
+                using (XLogo logo = new XLogo(40, 50))
+                using (FinderForm form = new FinderForm())
+                {
+                    form.Show(); Pump();
+                    Point onFinder = form.Finder.PointToScreen(new Point(16, 16));
+                    Assert.Equal(form.Finder.Handle, Capsule.Platform_Win32.WindowFromPoint(onFinder));
+
+                    XTestFakeMotionEvent(x, -1, onFinder.X, onFinder.Y, IntPtr.Zero); XSync(x, false); Pump();
+                    XTestFakeButtonEvent(x, 1, true, IntPtr.Zero); XSync(x, false); Pump();
+                    XTestFakeMotionEvent(x, -1, logo.Outer.X + 60, logo.Outer.Y + 45, IntPtr.Zero); XSync(x, false); Pump();
+                    Assert.True(form.MovesOutside > 0);
+                    Assert.Equal(new IntPtr(logo.Inner), form.Picked);   // the deepest window, as on Windows
+                    using (Bitmap framed = FenvoBex.Capture.Capture.GetWindowCaptureAsBitmap(logo.Id))
+                        Assert.Equal(Color.FromArgb(255, 255, 0, 0), framed.GetPixel(2, 2));
+
+                    XTestFakeButtonEvent(x, 1, false, IntPtr.Zero); XSync(x, false); Pump();
+                    Assert.True(form.Released);
+                    WindowHighlighter.Refresh(form.Picked); Pump();
+                    using (Bitmap plain = FenvoBex.Capture.Capture.GetWindowCaptureAsBitmap(logo.Id))
+                        Assert.Equal(White, plain.GetPixel(2, 2));
+                }
+            }
+            finally { XTestFakeButtonEvent(x, 1, false, IntPtr.Zero); XCloseDisplay(x); }
         }
     }
 }
