@@ -898,13 +898,13 @@ namespace Norlalio.Network.IPVoice {
 							event_StopReceiveData(FileInfoObject.FullName);
 						}
 					} else if(split[6] == Skype_WordFileSendCancel) {
+						// The partly received file is deleted; a cancel with no file open (a
+						// refused start) leaves the files received before alone.
 						if(FileStreamObject != null) {
 							FileStreamObject.Close();
 							FileStreamObject = null;
+							FileInfoObject.Delete();
 						}
-						// The partly received file is deleted. FileInfoObject is only set by an
-						// accepted TRANSFER-START, so a cancel before one throws here.
-						FileInfoObject.Delete();
 						if(this.event_CancelReceiveData != null) {
 							event_CancelReceiveData();
 						}
@@ -1058,8 +1058,8 @@ namespace Norlalio.Network.IPVoice {
 						if(FileStreamObject != null) {
 							FileStreamObject.Close();
 							FileStreamObject = null;
+							FileInfoObject.Delete();
 						}
-						FileInfoObject.Delete();
 						if(this.event_CancelReceiveData != null) {
 							event_CancelReceiveData();
 						}
@@ -1212,14 +1212,13 @@ namespace Norlalio.Network.IPVoice {
 				if(IsCall()) {
 					throw new Exception("SkypeDisconnectCall():現在通話中です。");
 				}
-				// skypeHandler is cleared before DELETE is sent, so SkypeSendCommand refuses, and
-				// this path always ends in failure.
-				this.skypeHandler = 0;
-				ClearMemberList();
-
+				// skypeHandler is cleared only after DELETE is sent, because SkypeSendCommand
+				// refuses to send when it is 0.
 				if(!SkypeSendCommand(Skype_DeleteApplication + Skype_ApplicationName)) {
 					throw new Exception(m_last_error);
 				}
+				this.skypeHandler = 0;
+				ClearMemberList();
 				if(this.event_Disconnect != null) this.event_Disconnect();
 				retVal = true;
 			} catch( Exception e ) {
