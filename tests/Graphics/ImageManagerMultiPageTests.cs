@@ -84,6 +84,17 @@ namespace Tests.TelroRex
         }
 
         [Fact]
+        public void GetsOnePageAndRefusesSavingOutOfOrder()
+        {
+            using (ImageManager m = new ImageManager(doc))
+            using (Image page = m.GetSpecificPage(1))
+                Assert.Equal(Grey(Shades[1]).ToArgb(), ((Bitmap)page).GetPixel(1, 1).ToArgb());
+            ImageManager saver = new ImageManager();
+            Assert.False(saver.NextSaveTiff(doc));
+            Assert.False(saver.StopSaveTiff());
+        }
+
+        [Fact]
         public void SplitsIntoOneFilePerPage()
         {
             using (ImageManager m = new ImageManager(doc))
