@@ -215,6 +215,8 @@ namespace InsideMeeting
 			m_config = new AppSettingsReader();
 			
 			m_sound = new Sound();
+			// The recording format Sound.cs's comments count with: 44100 Hz, 16-bit stereo.
+			m_sound.SetRecordFormat(2,44100,16);
 			m_mixer = new Mixer();
 			// A nonzero result means the mixer failed to open. The form cannot be built without
 			// it.
@@ -1137,13 +1139,13 @@ namespace InsideMeeting
 			if(errors.Length > 3) {
 				if(errors[1] == Skype.Skype_WordERROR) {
 					// Error code 541 is left alone. Every other ERROR notification with more than
-					// three words clears the member list and then hangs up, disconnects and
-					// reconnects in that order.
+					// three words hangs up, clears the member list, disconnects and reconnects in
+					// that order (the hang-up needs the members).
 					if(errors[2] != "541") {
-						this.ClearMemberList();
 						if(SkypeDisconnectCall() == false) {
 							this.status.Text = GetLastError();
 						}
+						this.ClearMemberList();
 						if(SkypeDisconnect() == false) {
 							this.status.Text = GetLastError();
 						}
@@ -1243,7 +1245,8 @@ namespace InsideMeeting
 			// pattern under work.
 			current += m_conference_date.ToString("yyyy-MM-dd-HH-mm-ss");
 			current += "\\";
-			return current;
+			// The path also reaches GDI+ (Image.Save, new Bitmap), which takes no '\\' off Windows.
+			return current.Replace('\\',Path.DirectorySeparatorChar);
 		}
 		/// <summary>手書きメモフォルダを返す</summary>
 		public string GetCurrentMemoDir() {
@@ -1257,7 +1260,7 @@ namespace InsideMeeting
 			current += "\\";
 			current += WORD_MEMO;
 			current += "\\";
-			return current;
+			return current.Replace('\\',Path.DirectorySeparatorChar);
 		}
 
 		/// <summary>拡張子をチェックして画像ならTrue</summary>
@@ -1671,8 +1674,9 @@ namespace InsideMeeting
 			for(int i=0;i < this.conferenceControl1.GetPageCount();i++) {
 				this.comboBox1.Items.Add("" + (i + 1));
 			}
-			// This assignment sets both the page field and the combo box to the first page.
-			this.m_page_number = this.comboBox1.SelectedIndex = 0;
+			// This assignment sets both the page field and the combo box to the first page, the field
+			// first, so the combo box handler (which puts a busy change back) sees page 0.
+			this.comboBox1.SelectedIndex = this.m_page_number = 0;
 			save_info = new System.IO.FileInfo(file_name);
 			// The subject number advances by one for each added document, matching its new last
 			// index in comboBox2.

@@ -356,14 +356,16 @@ namespace FenvoBex.FormControl
 				return;
 			}
 			this.m_down = false;
-			if(e.Location != this.m_previous) {
-				this.m_path.AddLine(this.m_previous,e.Location);
-			}
-			if(this.event_MouseUp != null) {
-				this.event_MouseUp(this,this.m_original,this.m_previous,e.Location,this.m_path);
-			}
-			this.m_path.Dispose();
+			GraphicsPath path = this.m_path;
 			this.m_path = null;
+			if(e.Location != this.m_previous) {
+				path.AddLine(this.m_previous,e.Location);
+			}
+			// The handlers may pump messages, in which the next press can already arrive.
+			if(this.event_MouseUp != null) {
+				this.event_MouseUp(this,this.m_original,this.m_previous,e.Location,path);
+			}
+			path.Dispose();
 		}
 	}
 }
