@@ -323,6 +323,13 @@ namespace Tests.InsideMeeting
             Get<ComboBox>(alice, "comboBox2").SelectedIndex = 0;
             Pump(() => Get<ComboBox>(bob, "comboBox2").SelectedIndex == 0);
             Assert.Equal(90, Shown(bob).Height);
+
+            // From page 2 of the first document to the one-page whiteboard: both start on its page 1.
+            pages[0].SelectedIndex = 1;
+            Pump(() => pages[1].SelectedIndex == 1);
+            Get<ComboBox>(alice, "comboBox2").SelectedIndex = 1;
+            Pump(() => Get<ComboBox>(bob, "comboBox2").SelectedIndex == 1);
+            Assert.All(pages, p => Assert.Equal(new[] { 1, 0 }, new[] { p.Items.Count, p.SelectedIndex }));
         }
 
         [Fact]

@@ -1496,6 +1496,11 @@ namespace InsideMeeting
 					return;
 				}
 				this.comboBox2.SelectedIndex = subject_number;
+				this.comboBox1.Items.Clear();
+				for(int i=0;i < this.conferenceControl1.GetPageCount();i++) {
+					this.comboBox1.Items.Add("" + (i + 1));
+				}
+				this.comboBox1.SelectedIndex = this.m_page_number = 0;
 				this.conferenceControl1.SetMemo(String.Format(this.GetCurrentMemoDir() + "{0:d4}_{1:d4}.jpg",this.comboBox2.SelectedIndex,this.m_page_number));
 			} 
 			catch(Exception exce) {
@@ -1817,6 +1822,7 @@ namespace InsideMeeting
 							this.conferenceControl1.SaveMemo(String.Format(GetCurrentMemoDir() + "{0:d4}_{1:d4}.jpg",this.m_subject_number,this.comboBox1.SelectedIndex));
 						}
 						this.m_subject_number = ((ComboBox)sender).SelectedIndex;
+						this.m_page_number = 0;
 						if(!this.conferenceControl1.SetPage(this.GetCurrentConferenceDir() + this.comboBox2.SelectedItem.ToString())) {		
 							throw new Exception("イメージデータの読み込みに失敗しました。");
 						}
