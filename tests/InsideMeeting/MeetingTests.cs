@@ -419,5 +419,48 @@ namespace Tests.InsideMeeting
             Assert.False(alice.IsCall() || bob.IsCall());
             Assert.Equal("", servers[0].Execute("calls"));
         }
+
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XSync(IntPtr display, bool discard);
+        [System.Runtime.InteropServices.DllImport("libXtst.so.6")] static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, IntPtr delay);
+        [System.Runtime.InteropServices.DllImport("libXtst.so.6")] static extern int XTestFakeButtonEvent(IntPtr display, int button, bool press, IntPtr delay);
+
+        /// <summary>The finder with the real pointer (XTest): pressed on its picture, moved over another program's window, released.</summary>
+        [Fact]
+        public void TheFinderCapturesTheWindowReleasedOverIntoADocumentOnBothSides_NothingOverItself()
+        {
+            Call();
+            IntPtr x = XOpenDisplay(IntPtr.Zero);
+            Action<Point> move = p => { XTestFakeMotionEvent(x, -1, p.X, p.Y, IntPtr.Zero); XSync(x, false); Wait(300); };
+            Action<bool> button = down => { XTestFakeButtonEvent(x, 1, down, IntPtr.Zero); XSync(x, false); Wait(300); };
+            Func<Tests.Capture.XLogo, bool> framed = l => { using (Bitmap b = FenvoBex.Capture.Capture.GetWindowCaptureAsBitmap(l.Id)) return Is(b, 2, 2, Color.Red); };
+            try
+            {
+                using (var logo = new Tests.Capture.XLogo(300, 300))
+                {
+                    Point onFinder = Get<Control>(alice, "finder_pen").PointToScreen(new Point(16, 16)), onLogo = logo.Outer.Location + new Size(60, 45);
+                    frmMain user = new[] { alice, bob }.Single(f => FenvoBex.ResourceControl.CapsuleCClass.Platform_Win32.WindowFromPoint(onFinder) == Get<Control>(f, "finder_pen").Handle);
+                    move(onFinder); button(true); move(onFinder + new Size(2, 2)); button(false);
+                    Assert.Empty(Docs(user));
+
+                    move(onFinder); button(true); move(onLogo);
+                    Assert.True(framed(logo));
+                    move(new Point(logo.Outer.Right + 40, logo.Outer.Y));
+                    Assert.False(framed(logo));
+                    move(onLogo); button(false);
+                    Pump(() => Docs(alice).Count == 1 && Docs(bob).Count == 1);
+                    Assert.False(framed(logo));
+                    foreach (frmMain f in new[] { alice, bob })
+                    {
+                        Assert.Equal("0000_画面キャプチャー.jpg", Docs(f).Single());
+                        Assert.True(File.Exists(f.GetCurrentConferenceDir() + Docs(f)[0]));
+                        Assert.Equal(logo.Outer.Size, Shown(f).Size);
+                        Assert.True(Is(Shown(f), 4, 4, Color.White) && Enumerable.Range(0, 120).Any(i => Shown(f).GetPixel(i, 45).GetBrightness() < 0.2));
+                    }
+                }
+            }
+            finally { XTestFakeButtonEvent(x, 1, false, IntPtr.Zero); XCloseDisplay(x); }
+        }
     }
 }
