@@ -654,60 +654,18 @@ intptr_t WindowFromPoint(POINT pt)
     return (intptr_t)deepest;
 }
 
-/* Mono's own capture: XplatUI.GrabWindow/UngrabWindow/GrabInfo, reached through its embedding
- * API; the runtime may be linked into the mono executable, so it is looked up in the process. */
-static struct {
-    void *(*root_domain)(void);
-    void *(*domain_get)(void);
-    void *(*thread_attach)(void *);
-    void *(*image_loaded)(const char *);
-    void *(*class_from_name)(void *, const char *, const char *);
-    void *(*method_from_name)(void *, const char *, int);
-    void *(*invoke)(void *, void *, void **, void **);
-    void *grab, *ungrab, *info;
-} mono;
-
-static int mono_call(void *method, void **args)
-{
-    void *exc = NULL;
-    if (method == NULL)
-        return 0;
-    mono.invoke(method, NULL, args, &exc);
-    return exc == NULL;
-}
+/* Mono's own capture: XplatUI.GrabWindow/UngrabWindow/GrabInfo, called through user32.c. */
+static void *grab_method, *ungrab_method, *info_method;
 
 static int xplatui_ready(void)
 {
-    static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
-    pthread_mutex_lock(&lock);
-    if (mono.invoke == NULL) {
-        mono.root_domain = dlsym(RTLD_DEFAULT, "mono_get_root_domain");
-        mono.domain_get = dlsym(RTLD_DEFAULT, "mono_domain_get");
-        mono.thread_attach = dlsym(RTLD_DEFAULT, "mono_thread_attach");
-        mono.image_loaded = dlsym(RTLD_DEFAULT, "mono_image_loaded");
-        mono.class_from_name = dlsym(RTLD_DEFAULT, "mono_class_from_name");
-        mono.method_from_name = dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
-        if (mono.root_domain && mono.domain_get && mono.thread_attach && mono.image_loaded && mono.class_from_name
-            && mono.method_from_name)
-            mono.invoke = dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
-    }
-    if (mono.invoke != NULL && mono.info == NULL && mono.root_domain() != NULL) {
-        void *image = mono.image_loaded("System.Windows.Forms");
-        void *klass = image ? mono.class_from_name(image, "System.Windows.Forms", "XplatUI") : NULL;
-        if (klass != NULL) {
-            mono.grab = mono.method_from_name(klass, "GrabWindow", 2);
-            mono.ungrab = mono.method_from_name(klass, "UngrabWindow", 1);
-            mono.info = mono.method_from_name(klass, "GrabInfo", 3);
-        }
-    }
-    pthread_mutex_unlock(&lock);
-    if (mono.info == NULL || mono.grab == NULL || mono.ungrab == NULL)
-        return 0;
-    /* A managed caller stays in its own application domain, where its forms and XplatUI's
-     * driver live (a test host runs tests in another domain than the root one). */
-    if (mono.domain_get() == NULL)
-        mono.thread_attach(mono.root_domain());
-    return 1;
+    if (grab_method == NULL)
+        grab_method = stub_xplatui_method("GrabWindow", 2);
+    if (ungrab_method == NULL)
+        ungrab_method = stub_xplatui_method("UngrabWindow", 1);
+    if (info_method == NULL)
+        info_method = stub_xplatui_method("GrabInfo", 3);
+    return grab_method != NULL && ungrab_method != NULL && info_method != NULL;
 }
 
 static intptr_t grabbed_window(void)
@@ -715,7 +673,7 @@ static intptr_t grabbed_window(void)
     intptr_t handle = 0;
     int32_t confined = 0, area[4];
     void *args[3] = { &handle, &confined, area };
-    return mono_call(mono.info, args) ? handle : 0;
+    return stub_xplatui_invoke(info_method, args, NULL) ? handle : 0;
 }
 
 /* The window losing the capture gets WM_CAPTURECHANGED, as on Windows. */
@@ -727,8 +685,8 @@ intptr_t SetCapture(intptr_t hwnd)
         return 0;
     previous = grabbed_window();
     if (previous != 0 && previous != hwnd)
-        mono_call(mono.ungrab, ungrab_args);
-    mono_call(mono.grab, grab_args);
+        stub_xplatui_invoke(ungrab_method, ungrab_args, NULL);
+    stub_xplatui_invoke(grab_method, grab_args, NULL);
     return previous;
 }
 
@@ -739,7 +697,7 @@ int ReleaseCapture(void)
     if (!xplatui_ready())
         return 0;
     current = grabbed_window();
-    return current == 0 || mono_call(mono.ungrab, args);
+    return current == 0 || stub_xplatui_invoke(ungrab_method, args, NULL);
 }
 
 int SetForegroundWindow(intptr_t hwnd)

@@ -77,7 +77,6 @@ static struct {
     void *(*method_from_name)(void *, const char *, int);
     void *(*runtime_invoke)(void *, void *, void **, void **);
     void *(*object_unbox)(void *);
-    void *post_method;
 } mono;
 static pthread_mutex_t mono_lock = PTHREAD_MUTEX_INITIALIZER;
 static int mono_ready(void);
@@ -113,13 +112,21 @@ static int mono_ready(void)
     return mono.runtime_invoke != NULL && mono.get_root_domain() != NULL;
 }
 
-int stub_post_message(intptr_t hwnd, uint32_t msg, intptr_t wparam, intptr_t lparam)
+void *stub_xplatui_method(const char *name, int argc)
 {
-    void *args[4], *exc = NULL, *ret = NULL, *domain, *cookie, *dummy;
-    int32_t message = (int32_t)msg;
-    int ok = 0;
+    void *image, *klass;
+    if (!mono_ready())
+        return NULL;
+    image = mono.image_loaded("System.Windows.Forms");
+    klass = image ? mono.class_from_name(image, "System.Windows.Forms", "XplatUI") : NULL;
+    return klass ? mono.method_from_name(klass, name, argc) : NULL;
+}
 
-    if (hwnd == 0 || !mono_ready())
+int stub_xplatui_invoke(void *method, void **args, uint8_t *bool_result)
+{
+    void *exc = NULL, *ret, *domain, *cookie, *dummy;
+
+    if (method == NULL || !mono_ready())
         return 0;
     domain = mono.domain_get();
     if (domain == NULL)
@@ -127,23 +134,25 @@ int stub_post_message(intptr_t hwnd, uint32_t msg, intptr_t wparam, intptr_t lpa
     /* Attaches a foreign thread (as a background thread) and enters GC-unsafe mode for the call,
      * then leaves it again, so a thread blocked later in native code never holds up the GC. */
     cookie = mono.attach_coop(domain, &dummy);
-    pthread_mutex_lock(&mono_lock);
-    if (mono.post_method == NULL) {
-        void *image = mono.image_loaded("System.Windows.Forms");
-        void *klass = image ? mono.class_from_name(image, "System.Windows.Forms", "XplatUI") : NULL;
-        mono.post_method = klass ? mono.method_from_name(klass, "PostMessage", 4) : NULL;
-    }
-    pthread_mutex_unlock(&mono_lock);
-    if (mono.post_method != NULL) {
-        args[0] = &hwnd;
-        args[1] = &message;
-        args[2] = &wparam;
-        args[3] = &lparam;
-        ret = mono.runtime_invoke(mono.post_method, NULL, args, &exc);
-        ok = exc == NULL && ret != NULL && *(uint8_t *)mono.object_unbox(ret);
-    }
+    ret = mono.runtime_invoke(method, NULL, args, &exc);
+    if (bool_result != NULL)
+        *bool_result = exc == NULL && ret != NULL && *(uint8_t *)mono.object_unbox(ret);
     mono.detach_coop(cookie, &dummy);
-    return ok;
+    return exc == NULL;
+}
+
+int stub_post_message(intptr_t hwnd, uint32_t msg, intptr_t wparam, intptr_t lparam)
+{
+    static void *post_method;
+    int32_t message = (int32_t)msg;
+    void *args[4] = { &hwnd, &message, &wparam, &lparam };
+    uint8_t posted = 0;
+
+    if (hwnd == 0)
+        return 0;
+    if (post_method == NULL)
+        post_method = stub_xplatui_method("PostMessage", 4);
+    return stub_xplatui_invoke(post_method, args, &posted) && posted;
 }
 
 /* Other messages to a window (WM_GETICON ...) are answered by capture.c when it is built in. */
