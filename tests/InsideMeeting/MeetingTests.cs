@@ -258,12 +258,17 @@ namespace Tests.InsideMeeting
                     if (Shown(alice).GetPixel(x, y) != Shown(bob).GetPixel(x, y)) differ++;
             Assert.True(differ < 200, differ + " pixels differ");
 
-            // The marker stays on this side.
+            // The marker shows on bob while alice draws, and stays whole in the same see-through ink.
             Click(alice, "pen_marker"); Click(alice, "color_blue");
-            Drag(alice, 20, 250, 200, 250);
-            Wait(300);
-            Assert.False(Is(Shown(alice), 110, 250, Color.White));
-            Assert.True(Is(Shown(bob), 110, 250, Color.White));
+            Mouse(alice, "MouseDown", new Point(20, 250));
+            Mouse(alice, "MouseMove", new Point(110, 250));
+            Pump(() => !Is(Shown(bob), 60, 250, Color.White));
+            Mouse(alice, "MouseMove", new Point(200, 250));
+            Mouse(alice, "MouseUp", new Point(200, 280));
+            Pump(() => !Is(Shown(bob), 200, 270, Color.White));
+            Assert.False(Is(Shown(bob), 60, 250, Color.Blue));
+            foreach (Point p in new[] { new Point(20, 250), new Point(60, 250), new Point(150, 250), new Point(200, 270) })
+                Assert.Equal(Shown(alice).GetPixel(p.X, p.Y), Shown(bob).GetPixel(p.X, p.Y));
         }
 
         [Fact]
@@ -275,14 +280,14 @@ namespace Tests.InsideMeeting
             Click(alice, "color_blue");
             onDialog = f =>
             {
-                f.Controls["text"].Text = "WW";
+                f.Controls["text"].Text = "W:W";
                 f.Controls["size"].Text = "24";
                 f.Location = Surface(alice).pictureBox1.PointToScreen(new Point(100, 100));
                 f.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
             };
             Click(alice, "pen_stamp");
             Point at = Surface(alice).pictureBox1.PointToClient(alice.m_text_input.m_point);
-            Func<frmMain, int> blue = f => Enumerable.Range(at.X, 60).Sum(x => Enumerable.Range(at.Y, 40).Count(y => Is(Shown(f), x, y, Color.Blue)));
+            Func<frmMain, int> blue = f => Enumerable.Range(at.X, 80).Sum(x => Enumerable.Range(at.Y, 40).Count(y => Is(Shown(f), x, y, Color.Blue)));
             Pump(() => blue(bob) > 0);
             Assert.True(blue(alice) > 40, "blue pixels " + blue(alice));
             Assert.InRange(blue(bob), blue(alice) - 5, blue(alice) + 5);
@@ -330,6 +335,18 @@ namespace Tests.InsideMeeting
             Get<ComboBox>(alice, "comboBox2").SelectedIndex = 1;
             Pump(() => Get<ComboBox>(bob, "comboBox2").SelectedIndex == 1);
             Assert.All(pages, p => Assert.Equal(new[] { 1, 0 }, new[] { p.Items.Count, p.SelectedIndex }));
+
+            // A document added while an earlier one is selected leaves the others' strokes alone.
+            Drag(alice, 10, 300, 300, 300);
+            Pump(() => Is(Shown(bob), 150, 300, Color.Red));
+            Get<ComboBox>(alice, "comboBox2").SelectedIndex = 0;
+            Pump(() => Get<ComboBox>(bob, "comboBox2").SelectedIndex == 0);
+            Click(alice, "white_board");
+            Pump(() => Docs(bob).Count == 3);
+            Assert.All(new[] { alice, bob }, f => Assert.Equal(2, Get<ComboBox>(f, "comboBox2").SelectedIndex));
+            Get<ComboBox>(alice, "comboBox2").SelectedIndex = 1;
+            Pump(() => Get<ComboBox>(bob, "comboBox2").SelectedIndex == 1);
+            Assert.True(Is(Shown(alice), 150, 300, Color.Red) && Is(Shown(bob), 150, 300, Color.Red));
         }
 
         [Fact]
@@ -353,8 +370,12 @@ namespace Tests.InsideMeeting
             Assert.True(alice.m_sound.IsRecording());
             servers[0].Execute("hangup 1");
             Pump(() => !alice.m_sound.IsRecording());
-            Assert.Equal("録音開始", rec.Text);
+            Assert.Equal(("録音開始", Color.Black), (rec.Text, rec.ForeColor));
             Assert.True(File.Exists(alice.GetCurrentConferenceDir() + "00000002.wav"));
+            // The call client's end of the application while recording stops it the same way.
+            Click(alice, "rec_button");
+            alice.frmMain_event_SystemDisconnect();
+            Assert.Equal((false, "録音開始", Color.Black), (alice.m_sound.IsRecording(), rec.Text, rec.ForeColor));
         }
 
         [Fact]

@@ -954,6 +954,7 @@ namespace InsideMeeting
 			// Recording is bound to the call and ends with it.
 			if(m_sound.IsRecording()) {
 				m_sound.RecordStop();
+				rec_button.ForeColor = System.Drawing.Color.Black;
 				rec_button.Text = "録音開始";
 			}
 		}
@@ -1031,6 +1032,7 @@ namespace InsideMeeting
 			this.WriteLog(2,"会議終了",null);
 			if(m_sound.IsRecording()) {
 				m_sound.RecordStop();
+				rec_button.ForeColor = System.Drawing.Color.Black;
 				rec_button.Text = "録音開始";
 			}
 			// Save before the mode is switched off, because switching it off clears the document
@@ -1431,6 +1433,8 @@ namespace InsideMeeting
 			try {
 				switch(pen_type) {
 					case (int)EnumPenType.PEN:
+					case (int)EnumPenType.MARKER:
+					case (int)EnumPenType.TEMP_MARKER:
 					case (int)EnumPenType.ERASER:
 					case (int)EnumPenType.AREA_ERASE:
 					case (int)EnumPenType.LINE:
@@ -1574,8 +1578,8 @@ namespace InsideMeeting
 					this.conferenceControl1.ClearImage();
 					this.conferenceControl1.Visible = false;
 				}
-				// Starting at -1 lets the first SetConferenceDocument increment bring the subject
-				// number to 0.
+				// -1: no document yet; SetConferenceDocument sets the number to the added entry's
+				// index.
 				this.m_subject_number = -1;
 				this.m_page_number = 0;
 			} 
@@ -1683,9 +1687,9 @@ namespace InsideMeeting
 			// first, so the combo box handler (which puts a busy change back) sees page 0.
 			this.comboBox1.SelectedIndex = this.m_page_number = 0;
 			save_info = new System.IO.FileInfo(file_name);
-			// The subject number advances by one for each added document, matching its new last
-			// index in comboBox2.
-			m_subject_number += 1;
+			// The subject number becomes the index of the new last entry in comboBox2, whichever
+			// document was selected before.
+			m_subject_number = comboBox2.Items.Count;
 			comboBox2.Items.Add(save_info.Name);
 			// Selecting the new entry raises comboBox2_SelectedIndexChanged. That handler sees the
 			// index equal to m_subject_number and sends nothing.
@@ -2448,10 +2452,10 @@ namespace InsideMeeting
 
 			try {
 				// Fields by position: 0 font family, 1 size, 2 FontStyle value, 3 and 4 position,
-				// 5 ARGB colour, 6 text. Any parse failure drops the packet silently.
+				// 5 ARGB colour, 6 text (the rest, ':' included). Any parse failure drops the packet silently.
 				buffer = System.Convert.FromBase64String(data);
 				text = System.Text.Encoding.UTF8.GetString(buffer);
-				communes = text.Split(new char[] {':'});
+				communes = text.Split(new char[] {':'},7);
 				brush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(System.Convert.ToInt32(communes[5])));
 				font = new System.Drawing.Font(communes[0],(float)System.Convert.ToDouble(communes[1]),(System.Drawing.FontStyle)System.Convert.ToInt32(communes[2]));
 				System.Drawing.StringFormat format = System.Drawing.StringFormat.GenericTypographic;

@@ -38,6 +38,8 @@ namespace FenvoBex.FormControl
 		private Point m_original;
 		private Point m_previous;
 		private GraphicsPath m_path = null;
+		// A peer's marker stroke so far: its packets carry one segment each, no path.
+		private GraphicsPath m_peer_path = null;
 
 		public ConferenceControl() {
 			this.pictureBox1 = new PictureBox();
@@ -141,7 +143,10 @@ namespace FenvoBex.FormControl
 		/// <summary>
 		/// Draws one stroke between start and stop (or along path for the marker). Blend is the
 		/// marker's opacity in percent; brush fills the filled kinds (null: the colour). TEMP_ kinds
-		/// draw a preview, CLEAR_ kinds wipe the preview drawn between the same points.
+		/// draw a preview, CLEAR_ kinds wipe the preview drawn between the same points. A marker
+		/// without a path (a peer's) is built from its successive segments: the peer's press comes
+		/// as a MARKER dot and starts the stroke, its moves as TEMP_MARKER, its release as the
+		/// MARKER that ends it.
 		/// </summary>
 		public void DrawConferencePen(EnumPenType pen_type,float size,Color color,int blend,Point start,Point stop,Brush brush,GraphicsPath path,int style,int start_cap,int end_cap) {
 			if(this.m_memo == null) {
@@ -202,6 +207,21 @@ namespace FenvoBex.FormControl
 						break;
 					case EnumPenType.MARKER:
 					case EnumPenType.TEMP_MARKER: {
+						if(path == null) {
+							if(this.m_peer_path == null) {
+								this.m_peer_path = new GraphicsPath();
+								if(start == stop) {
+									pen_type = EnumPenType.TEMP_MARKER;
+								}
+							}
+							if(start != stop) {
+								this.m_peer_path.AddLine(start,stop);
+							}
+							path = this.m_peer_path;
+							if(pen_type == EnumPenType.MARKER) {
+								this.m_peer_path = null;
+							}
+						}
 						// The whole path is drawn at once so the see-through ink does not darken
 						// where the stroke crosses itself; the preview is redrawn on each move.
 						Bitmap layer = (pen_type == EnumPenType.MARKER) ? this.m_memo : this.m_temp;
