@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 using FenvoBex.ResourceControl.File;
 
@@ -34,13 +36,24 @@ namespace Tests.ResourceControl
                 log.write(0, "m3");
                 Assert.Contains(",WARNING,m2", Read("app_02.txt"));
                 log.write(7, "m4");
-                Assert.Contains(",DEBUG,m3", Read("app_01.txt"));
+                Assert.Contains(",DEBUG,m3", Read("app_02.txt"));
                 Assert.False(File.Exists(Path.Combine(m_dir, "app_03.txt")));
                 log.write("raw");
                 log.write_title();
                 Assert.EndsWith(",DEBUG,m4\r\nraw\r\n", Read("app.txt"));
                 Assert.Equal("", log.error);
             }
+        }
+
+        [Fact]
+        public void CopiesAndLiveFileKeepTheNewestLinesInOrder()
+        {
+            using (var log = new LogControl(m_dir, "app", 300, 3))
+                for (int n = 1; n <= 40; n++) log.write(0, "#" + n);
+            string all = Read("app_01.txt") + Read("app_02.txt") + Read("app_03.txt") + Read("app.txt");
+            int[] kept = Regex.Matches(all, @"#(\d+)").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+            Assert.True(kept.Length > 20);
+            Assert.Equal(Enumerable.Range(41 - kept.Length, kept.Length), kept);
         }
 
         [Fact]

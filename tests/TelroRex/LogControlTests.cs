@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 using TelroRex.LogControl;
 
@@ -50,9 +52,20 @@ namespace Tests.TelroRex
             log.write(0, "m5");
             Assert.EndsWith(", DEBUG, m5\r\n", Read("app.log"));
             Assert.DoesNotContain("m4", Read("app.log"));
-            Assert.EndsWith("m4\r\n", Read("app01.log"));   // when all exist, copies shift up
-            Assert.EndsWith("m3\r\n", Read("app02.log"));
+            Assert.EndsWith("m3\r\n", Read("app01.log"));   // when all exist, the oldest copy goes
+            Assert.EndsWith("m4\r\n", Read("app02.log"));
             Assert.Equal(3, Directory.GetFiles(dir).Length);
+        }
+
+        [Fact]
+        public void CopiesAndLiveFileKeepTheNewestLinesInOrder()
+        {
+            LogControl log = new LogControl(dir, "app", 300, 3);
+            for (int n = 1; n <= 40; n++) log.write(0, "#" + n);
+            string all = Read("app01.log") + Read("app02.log") + Read("app03.log") + Read("app.log");
+            int[] kept = Regex.Matches(all, @"#(\d+)").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+            Assert.True(kept.Length > 20);
+            Assert.Equal(Enumerable.Range(41 - kept.Length, kept.Length), kept);
         }
     }
 }

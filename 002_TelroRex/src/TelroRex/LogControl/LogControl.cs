@@ -129,14 +129,14 @@ namespace TelroRex.LogControl
 						{
 							string base_file;
 							FileInfo fn;
-							//（COUNT-1）の削除と（COUNT-1）を（COUNT）にCOPY
-							for ( i=m_file_count; i > 1; i-- )
+							//（i）の削除と（i+1）を（i）にCOPY
+							for ( i=1; i < m_file_count; i++ )
 							{
-								// When all copies exist they shift up from the top. With count 3,
-								// app03 is deleted and app02 copied to it, then app02 is deleted
-								// and app01 copied to it, so app03's old content is lost.
+								// When all copies exist they shift down, 01 being the oldest. With
+								// count 3, app01 is deleted and app02 copied to it, then app02 is
+								// deleted and app03 copied to it, so app01's old content goes.
 								base_file = m_dir_name + @"\" + m_base_name;
-								string s1 = System.String.Format( base_file + "{0:d2}.log", i - 1 );
+								string s1 = System.String.Format( base_file + "{0:d2}.log", i + 1 );
 								string d1 = System.String.Format( base_file + "{0:d2}.log", i );
 								fn = new FileInfo( d1 );
 								fn.Delete();
@@ -144,11 +144,11 @@ namespace TelroRex.LogControl
 								fn.CopyTo( d1, false );
 							}
 
-							// Delete (01) +ローテーション
+							// Delete (COUNT) +ローテーション
 							base_file = m_dir_name + @"\" + m_base_name;
-							// app01 is then freed for the current log. With count 0 neither loop
-							// runs, yet app01 is still written.
-							string d = System.String.Format( base_file + "{0:d2}.log", 1 );
+							// The highest copy (i is count here) is then freed for the current log.
+							// With count 0 neither loop runs, yet app01 is still written.
+							string d = System.String.Format( base_file + "{0:d2}.log", i );
 							fn = new FileInfo( d );
 							fn.Delete();
 							// ログ等のRollを行ったため、書き込み停止

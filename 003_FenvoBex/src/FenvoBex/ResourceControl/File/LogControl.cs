@@ -183,15 +183,15 @@ namespace  FenvoBex.ResourceControl.File
 						}
 					}
 				
-					// This branch is reached only when every slot exists. With count 3, _02 is
-					// copied over _03, then _01 over _02, then the live file becomes the new _01,
-					// and the old _03 content is lost.
+					// This branch is reached only when every slot exists, _01 the oldest. With
+					// count 3, _02 is copied over _01, then _03 over _02, then the live file
+					// becomes the new _03, and the old _01 content goes.
 					if(i >= m_file_count){
 
-						for(i=m_file_count;i>1;i--){
+						for(i=1;i<m_file_count;i++){
 
 							cpy_file = m_dir_name + @"\" +  m_base_name;
-							string pre_file = string.Format(cpy_file + "_{0:d2}.txt",i-1);
+							string pre_file = string.Format(cpy_file + "_{0:d2}.txt",i+1);
 							next_file = string.Format(cpy_file + "_{0:d2}.txt",i);
 							finf = new FileInfo(next_file);
 							finf.Delete();
@@ -200,7 +200,7 @@ namespace  FenvoBex.ResourceControl.File
 						}
 
 						cpy_file = m_dir_name + @"\" +  m_base_name;
-						next_file = string.Format(cpy_file + "_{0:d2}.txt",1);
+						next_file = string.Format(cpy_file + "_{0:d2}.txt",m_file_count);
 						finf = new FileInfo(next_file);
 						finf.Delete();
 						m_stream.Close();
