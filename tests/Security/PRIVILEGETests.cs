@@ -35,6 +35,13 @@ namespace Tests.Security
         }
 
         [Fact]
+        public void SyncAgentNameEnablesTheSyncAgentPrivilege()
+        {
+            Assert.True(new PRIVILEGE().Enable(PRIVILEGE.SE_SYNC_AGENT_NAME));
+            Assert.Contains("\tprivilege=SeSyncAgentPrivilege\tenabled=1\t", Records("AdjustTokenPrivileges").Single());
+        }
+
+        [Fact]
         public void LocalShutdownPassesItsFlags()
         {
             var privilege = new PRIVILEGE();

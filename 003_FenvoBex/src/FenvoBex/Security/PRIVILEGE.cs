@@ -69,7 +69,7 @@ namespace FenvoBex.Security
 		public const string SE_REMOTE_SHUTDOWN_NAME         = "SeRemoteShutdownPrivilege";
 		public const string SE_MANAGE_VOLUME_NAME           = "SeManageVolumePrivilege";
 		public const string SE_ENABLE_DELEGATION_NAME       = "SeEnableDelegationPrivilege";
-		public const string SE_SYNC_AGENT_NAME              = "SeUndockPrivilege";
+		public const string SE_SYNC_AGENT_NAME              = "SeSyncAgentPrivilege";
 		public const string SE_UNDOCK_NAME                  = "SeUndockPrivilege";
 		public const string SE_CHANGE_NOTIFY_NAME           = "SeChangeNotifyPrivilege";
 
