@@ -97,6 +97,18 @@ namespace Tests.IPVoice
         }
 
         [Fact]
+        public void CloseDisposesTheWindow()
+        {
+            Skype s = Window("alice");
+            bool disposed = false;
+            s.Disposed += delegate { disposed = true; };
+            s.Show();
+            s.Close();
+            Assert.True(s.IsDisposed);
+            Assert.True(disposed);
+        }
+
+        [Fact]
         public void CallInProgressAddsThePartnerAndItsEndRemovesIt()
         {
             Skype a = Attach("alice"), b = Attach("bob");

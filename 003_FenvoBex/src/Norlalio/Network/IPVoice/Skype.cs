@@ -239,6 +239,7 @@ namespace Norlalio.Network.IPVoice {
 				m_call_number.Clear();
 			} catch {
 			}
+			base.Dispose(disposing);
 		}
 
 		#region Internal CommandMessage API
