@@ -77,6 +77,13 @@ namespace Tests.Controls
         }
 
         [Fact]
+        public void LoadsTheMeetingImageEmbeddedInTheLibrary()
+        {
+            using (Image image = Res.LoadImage("InsideMeeting.images.blank.png"))
+                Assert.Equal(new Size(32, 32), image.Size);
+        }
+
+        [Fact]
         public void MissingNamesGiveNull()
         {
             Assert.Null(Res.LoadCursor("InsideMeeting.images.none.cur"));
