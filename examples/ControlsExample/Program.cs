@@ -1,6 +1,6 @@
 // Example for the 001 library: a window with a graphic button limited to a circle, an echoed
 // pair of toggle buttons, a radio group of panel buttons, a button shaped to a bitmap and the
-// meeting program's pen cursor loaded from the library. An optional argument closes it after N s.
+// meeting program's pen cursor and image loaded from the library. An optional argument closes it after N s.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -46,7 +46,8 @@ namespace ControlsExample
 
 			GraphicToggleButton left = Button<GraphicToggleButton>(form, "toggle A", 120, 10), right = Button<GraphicToggleButton>(form, "toggle B", 220, 10);
 			GraphicToggleButton.EnableEchoButtonPair(left, right);
-			left.Toggled += delegate { status.Text = "A active: " + left.Active + ", echoed B: " + right.Active; };
+			// B is read on A's echo event (Toggled comes before it), after the pair's own handler, subscribed first, copied A to B.
+			left.GraphicButtonToggleEcho += delegate { status.Text = "A active: " + left.Active + ", echoed B: " + right.Active; };
 
 			GraphicMultiButtonPanelButton[] pens = new GraphicMultiButtonPanelButton[3];
 			for (int i = 0; i < 3; i++)
@@ -65,8 +66,9 @@ namespace ControlsExample
 			shaped.Click += delegate { round.Enabled = !round.Enabled; status.Text = "circle button enabled: " + round.Enabled; };
 			form.Controls.Add(shaped);
 
-			// The embedded pen cursor is a blank placeholder: the pointer vanishes over the status line.
+			// The embedded pen cursor and image are blank placeholders: the pointer vanishes over the status line; the image is a grey square.
 			status.Cursor = FenvoBex.ResourceManager.ResourceManager.LoadCursor("InsideMeeting.images.pen.cur") ?? Cursors.Default;
+			form.Controls.Add(new PictureBox { Location = new Point(150, 140), Size = new Size(34, 34), BorderStyle = BorderStyle.FixedSingle, Image = FenvoBex.ResourceManager.ResourceManager.LoadImage("InsideMeeting.images.blank.png") });
 			if (args.Length > 0)
 			{
 				Timer close = new Timer { Interval = int.Parse(args[0]) * 1000 };
