@@ -416,8 +416,8 @@ namespace Tests.InsideMeeting
             Call();
             // The stand-in stops sending DURATION.
             ((System.Threading.Timer)typeof(Server).GetField("durationTimer", Any).GetValue(servers[0])).Change(Timeout.Infinite, Timeout.Infinite);
-            Pump(() => messages.Any(m => m.Contains("緊急同期ボタン")), 12000);
-            Assert.True(Get<Button>(alice, "button2").Enabled);
+            // Either window may tell its user first; alice's resync button comes on with hers.
+            Pump(() => messages.Any(m => m.Contains("緊急同期ボタン")) && Get<Button>(alice, "button2").Enabled, 12000);
             int attached = 0;
             alice.event_Connect += () => attached++;
             Environment.SetEnvironmentVariable("CALLCLIENT_STUB_USER", "alice");
