@@ -6,6 +6,7 @@
  * environment when the window broadcasts the call client's DISCOVER message. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
+#include <errno.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -219,6 +220,8 @@ static int write_all(int fd, const char *p, size_t n)
 {
     while (n > 0) {
         ssize_t w = send(fd, p, n, MSG_NOSIGNAL);
+        if (w < 0 && errno == EINTR) /* a signal (Mono's, a child's SIGCHLD) cut it short */
+            continue;
         if (w <= 0)
             return 0;
         p += w;
@@ -258,6 +261,8 @@ static int read_line(int fd, struct rbuf *rb, char **buf, size_t *cap)
     for (;;) {
         if (rb->pos == rb->len) {
             ssize_t r = recv(fd, rb->data, sizeof rb->data, 0);
+            if (r < 0 && errno == EINTR) /* a signal cut it short: reads with SO_RCVTIMEO are not restarted */
+                continue;
             if (r <= 0)
                 return 0;
             rb->pos = 0;
@@ -365,6 +370,13 @@ static int discover(intptr_t hwnd)
         return 0;
     }
     c->hwnd = hwnd;
+    /* A window that attaches again leaves its earlier client, marked before the HELLO: the
+     * stand-in closes it on the new HELLO, which is then no loss of the client to report. */
+    pthread_mutex_lock(&conns_lock);
+    for (old = conns; old != NULL; old = old->next)
+        if (old->hwnd == hwnd)
+            old->closing = 1;
+    pthread_mutex_unlock(&conns_lock);
     setsockopt(c->fd, SOL_SOCKET, SO_RCVTIMEO, &tv, sizeof tv);
     snprintf(hello, sizeof hello, "HELLO %.256s", user);
     if (connect(c->fd, (struct sockaddr *)&addr, sizeof addr) != 0 || !send_line(c->fd, hello, strlen(hello))
@@ -379,13 +391,10 @@ static int discover(intptr_t hwnd)
         status = atoi(reply + 7);
     free(reply);
 
-    /* A window that attaches again leaves its earlier client. */
     pthread_mutex_lock(&conns_lock);
     for (old = conns; old != NULL; old = old->next)
-        if (old->hwnd == hwnd && !old->closing) {
-            old->closing = 1;
+        if (old->hwnd == hwnd)
             shutdown(old->fd, SHUT_RDWR);
-        }
     if (status == ATTACH_SUCCESS) {
         c->handle = next_handle++;
         c->next = conns;
