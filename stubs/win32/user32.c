@@ -78,6 +78,7 @@ static struct {
     void *(*method_from_name)(void *, const char *, int);
     void *(*runtime_invoke)(void *, void *, void **, void **);
     void *(*object_unbox)(void *);
+    int (*is_shutting_down)(void);
 } mono;
 static pthread_mutex_t mono_lock = PTHREAD_MUTEX_INITIALIZER;
 static int mono_ready(void);
@@ -106,11 +107,18 @@ static int mono_ready(void)
         mono.class_from_name = dlsym(RTLD_DEFAULT, "mono_class_from_name");
         mono.method_from_name = dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
         mono.object_unbox = dlsym(RTLD_DEFAULT, "mono_object_unbox");
+        mono.is_shutting_down = dlsym(RTLD_DEFAULT, "mono_runtime_is_shutting_down");
         if (mono.get_root_domain && mono.domain_get && mono.attach_coop && mono.detach_coop && mono.image_loaded && mono.class_from_name && mono.method_from_name && mono.object_unbox)
             mono.runtime_invoke = dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
     }
     pthread_mutex_unlock(&mono_lock);
     return mono.runtime_invoke != NULL && mono.get_root_domain() != NULL;
+}
+
+/* At exit Mono aborts the threads it knows (a reader that posted is one) and waits for them. */
+static int shutting_down(void)
+{
+    return mono_ready() && mono.is_shutting_down != NULL && mono.is_shutting_down();
 }
 
 void *stub_xplatui_method(const char *name, int argc)
@@ -261,7 +269,9 @@ static int read_line(int fd, struct rbuf *rb, char **buf, size_t *cap)
     for (;;) {
         if (rb->pos == rb->len) {
             ssize_t r = recv(fd, rb->data, sizeof rb->data, 0);
-            if (r < 0 && errno == EINTR) /* a signal cut it short: reads with SO_RCVTIMEO are not restarted */
+            /* A signal cut it short (reads with SO_RCVTIMEO are not restarted), unless it is Mono's
+             * abort at exit: then the read ends, so the thread and the process can end. */
+            if (r < 0 && errno == EINTR && !shutting_down())
                 continue;
             if (r <= 0)
                 return 0;
@@ -334,7 +344,7 @@ static void *reader(void *arg)
     }
     free(line);
     remove_conn(c);
-    if (!c->closing) /* the stand-in went away */
+    if (!c->closing && !shutting_down()) /* the stand-in went away */
         stub_post_message(c->hwnd, (uint32_t)registered_id("ControlAPIAttach"), 0, ATTACH_NOT_AVAILABLE);
     close(c->fd);
     free(c);
