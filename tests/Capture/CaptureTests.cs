@@ -38,7 +38,7 @@ namespace Tests.Capture
 
         static int Field(string info, string name) { return int.Parse(Regex.Match(info, name + @":\s+(-?\d+)").Groups[1].Value); }
 
-        static string Run(string file, string args)
+        internal static string Run(string file, string args)
         {
             ProcessStartInfo si = new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             using (Process p = Process.Start(si)) { string o = p.StandardOutput.ReadToEnd(); p.WaitForExit(); return o; }
@@ -142,11 +142,11 @@ namespace Tests.Capture
             }
         }
 
-        [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
-        [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
-        [DllImport("libX11.so.6")] static extern int XSync(IntPtr display, bool discard);
-        [DllImport("libXtst.so.6")] static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, IntPtr delay);
-        [DllImport("libXtst.so.6")] static extern int XTestFakeButtonEvent(IntPtr display, int button, bool press, IntPtr delay);
+        [DllImport("libX11.so.6")] internal static extern IntPtr XOpenDisplay(IntPtr name);
+        [DllImport("libX11.so.6")] internal static extern int XCloseDisplay(IntPtr display);
+        [DllImport("libX11.so.6")] internal static extern int XSync(IntPtr display, bool discard);
+        [DllImport("libXtst.so.6")] internal static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, IntPtr delay);
+        [DllImport("libXtst.so.6")] internal static extern int XTestFakeButtonEvent(IntPtr display, int button, bool press, IntPtr delay);
 
         static void Pump()
         {

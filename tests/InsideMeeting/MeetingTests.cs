@@ -12,6 +12,7 @@ using FenvoBex.FormControl;
 using InsideMeeting;
 using Norlalio.Network.IPVoice;
 using Xunit;
+using static Tests.Capture.CaptureTests;
 
 namespace Tests.InsideMeeting
 {
@@ -440,12 +441,6 @@ namespace Tests.InsideMeeting
             Assert.False(alice.IsCall() || bob.IsCall());
             Assert.Equal("", servers[0].Execute("calls"));
         }
-
-        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
-        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
-        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XSync(IntPtr display, bool discard);
-        [System.Runtime.InteropServices.DllImport("libXtst.so.6")] static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, IntPtr delay);
-        [System.Runtime.InteropServices.DllImport("libXtst.so.6")] static extern int XTestFakeButtonEvent(IntPtr display, int button, bool press, IntPtr delay);
 
         /// <summary>The finder with the real pointer (XTest): pressed on its picture, moved over another program's window, released.</summary>
         [Fact]
