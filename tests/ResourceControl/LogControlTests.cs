@@ -35,12 +35,12 @@ namespace Tests.ResourceControl
                 Assert.Matches(@"^.+:\d+,WARNING,m2\r\n$", Read("app.txt"));
                 log.write(0, "m3");
                 Assert.Contains(",WARNING,m2", Read("app_02.txt"));
-                log.write(7, "m4");
+                log.write(7, "m4 {0} }");
                 Assert.Contains(",DEBUG,m3", Read("app_02.txt"));
                 Assert.False(File.Exists(Path.Combine(m_dir, "app_03.txt")));
                 log.write("raw");
                 log.write_title();
-                Assert.EndsWith(",DEBUG,m4\r\nraw\r\n", Read("app.txt"));
+                Assert.EndsWith(",DEBUG,m4 {0} }\r\nraw\r\n", Read("app.txt"));
                 Assert.Equal("", log.error);
             }
         }

@@ -29,11 +29,11 @@ namespace Tests.TelroRex
             LogControl log = new LogControl(dir, "app", 10000, 3);
             log.write(1, "会議 開始");
             log.write(2, "warn");
-            log.write(0, "debug");
+            log.write(0, "debug {0} }");
             string[] lines = Read("app.log").Split(new[] { "\r\n" }, StringSplitOptions.None);
             Assert.Matches(@"^\S.*:\d{1,3}, FAITAL, 会議 開始$", lines[0]);
             Assert.EndsWith(", WARNING, warn", lines[1]);
-            Assert.EndsWith(", DEBUG, debug", lines[2]);
+            Assert.EndsWith(", DEBUG, debug {0} }", lines[2]);
             Assert.Equal("", lines[3]);
             Assert.Equal(new[] { "app.log" }, Array.ConvertAll(Directory.GetFiles(dir), Path.GetFileName));
         }

@@ -100,6 +100,29 @@ namespace Tests.TelroRex
         }
 
         [Fact]
+        public void HttpDownloadCutByAResetFailsAndLeavesTheFileFree()
+        {
+            // A server that promises 5000 bytes, sends 1000 and resets the connection.
+            TcpListener raw = new TcpListener(IPAddress.Loopback, 0);
+            raw.Start();
+            new Thread(() =>
+            {
+                using (Socket c = raw.AcceptSocket())
+                {
+                    c.Receive(new byte[4096]);
+                    c.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 5000\r\n\r\n" + new string('a', 1000)));
+                    Thread.Sleep(200);
+                    c.LingerState = new LingerOption(true, 0);
+                }
+            }) { IsBackground = true }.Start();
+            string file = Path.Combine(dir, "cut.bin");
+            Assert.False(FTPControl.Download("http://127.0.0.1:" + ((IPEndPoint)raw.LocalEndpoint).Port + "/file", file));
+            raw.Stop();
+            // Nothing holds the file open any more: it opens unshared.
+            using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+        }
+
+        [Fact]
         public void RawRequestReturnsTheWholeReplyOrNull()
         {
             TcpListener raw = new TcpListener(IPAddress.Loopback, 0);

@@ -22,7 +22,7 @@ namespace Tests.TelroRex
         }
 
         [Fact]
-        public void DesFileRoundTripRestoresTheShiftJisText()
+        public void DesFileRoundTripRestoresTheShiftJisTextAndBinaryBytes()
         {
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
             string file = Path.Combine(dir, "memo.txt");
@@ -31,6 +31,15 @@ namespace Tests.TelroRex
             File.Delete(file);
             StringControl.DecryptFile(file + ".enc", "key");
             Assert.Equal("議事録 line", File.ReadAllText(file, System.Text.Encoding.GetEncoding("sjis")));
+
+            string picture = Path.Combine(dir, "page.bin");
+            byte[] bytes = new byte[256];
+            for (int i = 0; i < bytes.Length; i++) bytes[i] = (byte)i;
+            File.WriteAllBytes(picture, bytes);
+            StringControl.EncryptFile(picture, "key");
+            File.Delete(picture);
+            StringControl.DecryptFile(picture + ".enc", "key");
+            Assert.Equal(bytes, File.ReadAllBytes(picture));
         }
 
         [Fact]

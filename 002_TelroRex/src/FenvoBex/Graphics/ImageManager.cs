@@ -180,16 +180,19 @@ namespace FenvoBex.Graphics
 
 						// マルチページTIFFファイルに残りの画像データを格納
 						imgOutput.SaveAdd(imgTemp, encoderParameters);  
+						imgTemp.Dispose();
 					}
 
 					// パラメータの変更を「最終のフレーム」に指定して
 					// マルチページＴＩＦＦファイルに格納
 					if(index==imageFiles.Length-1)
 					{
-						// Flush closes the file right after the last page. For three files, index
-						// 0 saves, indexes 1 and 2 append, and Flush follows at index 2.
+						// Flush closes the file right after the last page, and the container is
+						// released. For three files, index 0 saves, indexes 1 and 2 append, and
+						// Flush follows at index 2.
 						encoderParameters.Param[0] = new EncoderParameter(saveEncoder, (long)EncoderValue.Flush);
 						imgOutput.SaveAdd(encoderParameters);
+						imgOutput.Dispose();
 					}
 
 					index++;
@@ -239,21 +242,23 @@ namespace FenvoBex.Graphics
 		public bool NextSaveTiff(string in_name)
 		{
 			bool ret=true;
+			Bitmap tmp = null;
 			try
 			{
 				// 「FrameDimensionPage」パラメータを変更
 				multi_enc_param.Param[0] = new EncoderParameter(multi_enc, (long)EncoderValue.FrameDimensionPage);
 				// 残りの画像に使用する
-				Bitmap tmp = (Bitmap)System.Drawing.Image.FromFile(in_name);  
+				tmp = (Bitmap)System.Drawing.Image.FromFile(in_name);  
 
 				// マルチページTIFFファイルに残りの画像データを格納
 				multi_pages.SaveAdd(tmp, multi_enc_param);
-				// SaveAdd has already encoded the page, so it can be released at once.
-				tmp.Dispose();
 
 			}catch{
 				ret = false;
 			}finally{
+				// SaveAdd has already encoded the page (or failed), so it can be released at once.
+				if(tmp != null)
+					tmp.Dispose();
 			}
 			return ret;
 		}
@@ -340,8 +345,7 @@ namespace FenvoBex.Graphics
 		{
 			try
 			{
-				// Same sequence as the array form, over path strings, except that each appended
-				// page is disposed after its SaveAdd.
+				// Same sequence as the array form, over path strings.
 				if(imageFiles.Count==1)
 				{
 					System.IO.File.Copy((string)imageFiles[0],outFile,true);
@@ -393,6 +397,7 @@ namespace FenvoBex.Graphics
 					{
 						encoderParameters.Param[0] = new EncoderParameter(saveEncoder, (long)EncoderValue.Flush);
 						imgOutput.SaveAdd(encoderParameters);
+						imgOutput.Dispose();
 					}
 
 					index++;

@@ -69,6 +69,7 @@ namespace TelroRex.GraphicsControl
 			// DrawStringメソッドで文字列の描画
 			// 切り取られて表示
 			g.DrawString( data, font, b, rect, sf );
+			sf.Dispose();
 		}
 
 		/// <summary>
@@ -133,6 +134,7 @@ namespace TelroRex.GraphicsControl
 			ia.SetColorMatrix( matrix );
 			// 合成して描画
 			g.DrawImage( img, new Rectangle( 0, 0, img.Width, img.Height ), 0, 0, img.Width, img.Height, GraphicsUnit.Pixel, ia );
+			ia.Dispose();
 		}
 
         /// <summary>
@@ -140,7 +142,8 @@ namespace TelroRex.GraphicsControl
         /// </summary>
         public static void SaveImage( string fileName, int quality )
         {
-			System.Drawing.Bitmap image = new System.Drawing.Bitmap( fileName );
+			// Read from memory, so the file is not held open and a ".jpg" can be saved over itself.
+			System.Drawing.Bitmap image = new System.Drawing.Bitmap( new MemoryStream( File.ReadAllBytes( fileName ) ) );
             // EncoderParametersを作成
             EncoderParameters encParams = new EncoderParameters( 1 );
 
@@ -165,6 +168,7 @@ namespace TelroRex.GraphicsControl
 			string new_name = Path.ChangeExtension( fileName, mine );
             // 保存
             image.Save( new_name, myImageCodecInfo, encParams );
+            image.Dispose();
 		}
 
         /// <summary>
@@ -197,6 +201,7 @@ namespace TelroRex.GraphicsControl
 			// The width limit makes long text wrap, so the returned height grows with each wrapped
 			// line while the width stays within max_width.
 			System.Drawing.SizeF rect = g.MeasureString( data, fnt, max_width, sf );
+			sf.Dispose();
 
 			return rect;
 		}

@@ -160,15 +160,15 @@ namespace TelroRex.LogControl
 						}
 					}
 					// Mode 1 and mode 2 pick their level text and any other value gives DEBUG. The
-					// line holds the local time, the milliseconds, the level and the message,
-					// ended by CRLF.
+					// line holds the local time, the milliseconds, the level and the message (an
+					// argument, so its braces are kept as written), ended by CRLF.
 					switch ( mode )
 					{
-						case 1: m = System.String.Format( now.ToString() + ":{0:d}, FAITAL, " + message + "\r\n", now.Millisecond );
+						case 1: m = System.String.Format( now.ToString() + ":{0:d}, FAITAL, {1}\r\n", now.Millisecond, message );
 							break;
-						case 2: m = System.String.Format( now.ToString() + ":{0:d}, WARNING, " + message + "\r\n", now.Millisecond );
+						case 2: m = System.String.Format( now.ToString() + ":{0:d}, WARNING, {1}\r\n", now.Millisecond, message );
 							break;
-						default: m = System.String.Format( now.ToString() + ":{0:d}, DEBUG, " + message + "\r\n", now.Millisecond );
+						default: m = System.String.Format( now.ToString() + ":{0:d}, DEBUG, {1}\r\n", now.Millisecond, message );
 							break;
 					}
 					// The size limit counts the Shift-JIS bytes written.

@@ -54,6 +54,8 @@ namespace TelroRex.NetwotkControl
 		public static bool Download( string url, string file )
 		{
 			bool ret_v = false;
+			Stream st = null;
+			FileStream stCache = null;
 
 			try
 			{
@@ -70,7 +72,7 @@ namespace TelroRex.NetwotkControl
 				// from 1000 onward.
 				if ( pos > 0 )
 				{
-					req.AddRange( (int)pos);
+					req.AddRange( pos );
 					if ( lastModifiedFileName != "" )
 						req.Headers.Add("If-Range", lastModifiedFileName);
 				}
@@ -93,9 +95,9 @@ namespace TelroRex.NetwotkControl
 					}
 					return( ret_v );
 				}
-				Stream st = res.GetResponseStream();
+				st = res.GetResponseStream();
 
-				FileStream stCache = new FileStream(file, FileMode.OpenOrCreate, FileAccess.Write);
+				stCache = new FileStream(file, FileMode.OpenOrCreate, FileAccess.Write);
 
 				long stPos = 0;
 				// Only a 206 reply keeps existing bytes, with the first offset becoming the write
@@ -107,7 +109,7 @@ namespace TelroRex.NetwotkControl
 					if( m.Groups["first"].Value == "" )
 						stPos = 0;
 					else
-						stPos = int.Parse(m.Groups["first"].Value);
+						stPos = long.Parse(m.Groups["first"].Value);
 
 				}
 				// The file is cut to the write position before appending, so a full reply replaces
@@ -130,6 +132,11 @@ namespace TelroRex.NetwotkControl
 			}
 			catch( Exception )
 			{
+				// A failure while the body is read still releases the file and the response.
+				if( stCache != null )
+					stCache.Close();
+				if( st != null )
+					st.Close();
 				ret_v = false;
 			}
 
@@ -139,6 +146,7 @@ namespace TelroRex.NetwotkControl
 		public static byte[] Download( string server, string path, string request, int port )
 		{
 			MemoryStream mem = null;
+			Socket socket = null;
 			try
 			{
 				ASCIIEncoding encoder = new ASCIIEncoding();
@@ -147,7 +155,7 @@ namespace TelroRex.NetwotkControl
 				IPAddress ip = Dns.Resolve(server).AddressList[0];
 				IPEndPoint endPoint = new IPEndPoint( ip, port );
             
-				Socket socket = new Socket( AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp );
+				socket = new Socket( AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp );
 				socket.Connect( endPoint );
 
 				if ( socket.Connected==false )
@@ -176,9 +184,11 @@ namespace TelroRex.NetwotkControl
 			}
 			catch( Exception )
 			{
+				if( socket != null )
+					socket.Close();
+				mem = null;
 			}
-			// null means the failure came before the buffer was created. A later failure returns
-			// whatever bytes had arrived.
+			// null means the request failed, so a reply cut short is not returned as if whole.
 			if( mem == null )
 				return( null );
 			return( mem.ToArray() );

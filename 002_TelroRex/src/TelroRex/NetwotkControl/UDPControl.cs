@@ -33,11 +33,17 @@ namespace TelroRex.NetwotkControl
 			// Bound to the group's port; not connected, since a connected socket takes only
 			// datagrams whose source is the group address, which no sender has.
 			udp = new UdpClient( m_port );
-			IPEndPoint ipep = new IPEndPoint( multIp, m_port );
-			udp.JoinMulticastGroup( multIp );
-			// Receive blocks until a datagram arrives.
-			recv = udp.Receive( ref ipep );
-			udp.Close();
+			try
+			{
+				IPEndPoint ipep = new IPEndPoint( multIp, m_port );
+				udp.JoinMulticastGroup( multIp );
+				// Receive blocks until a datagram arrives.
+				recv = udp.Receive( ref ipep );
+			}
+			finally
+			{
+				udp.Close();
+			}
 
 			return( recv );
 		}
@@ -51,11 +57,17 @@ namespace TelroRex.NetwotkControl
 			UdpClient udp = null;
 
 			udp = new UdpClient();
-			IPEndPoint ipep = new IPEndPoint( multIp, m_port );
-			// The whole array goes as one datagram, and true is returned whenever no exception is
-			// thrown.
-			udp.Send( message, message.Length, ipep );
-			udp.Close();
+			try
+			{
+				IPEndPoint ipep = new IPEndPoint( multIp, m_port );
+				// The whole array goes as one datagram, and true is returned whenever no exception
+				// is thrown.
+				udp.Send( message, message.Length, ipep );
+			}
+			finally
+			{
+				udp.Close();
+			}
 
 			ret_v = true;
 

@@ -74,15 +74,19 @@ namespace TelroRex.StringControl
                 decFileName = fileName + ".dec";
             }
 
-            StreamWriter sw = new StreamWriter(decFileName, false, Encoding.GetEncoding("sjis"));
-            StreamReader sr = new StreamReader(cs, Encoding.GetEncoding("sjis"));
-
-            sw.Write(sr.ReadToEnd());
-            sw.Flush();//buffer
-            sr.Close();
-            sw.Close();
-            cs.Close();
-            encFile.Close();
+            //raw bytes, as EncryptFile read them
+            FileStream sw = new FileStream(decFileName, FileMode.Create, FileAccess.Write);
+            try
+            {
+                cs.CopyTo(sw);
+                sw.Flush();//buffer
+                cs.Close();
+            }
+            finally
+            {
+                sw.Close();
+                encFile.Close();
+            }
         }
 
 

@@ -217,13 +217,13 @@ namespace  FenvoBex.ResourceControl.File
 				// without padding (7 gives ":7"), the level, the message and CRLF.
 				switch(mode){
 					case 1:		// FAITAL
-						s = string.Format(now.ToString() +":{0:d},FAITAL,"+message+"\r\n", now.Millisecond);
+						s = string.Format(now.ToString() +":{0:d},FAITAL,{1}\r\n", now.Millisecond, message);
 						break;
 					case 2:		// WARNING
-						s = string.Format(now.ToString() +":{0:d},WARNING,"+message+"\r\n", now.Millisecond);
+						s = string.Format(now.ToString() +":{0:d},WARNING,{1}\r\n", now.Millisecond, message);
 						break;
 					default:	// DEBUG
-						s = string.Format(now.ToString() +":{0:d},DEBUG,"+message+"\r\n", now.Millisecond);
+						s = string.Format(now.ToString() +":{0:d},DEBUG,{1}\r\n", now.Millisecond, message);
 						break;
 
 				}
