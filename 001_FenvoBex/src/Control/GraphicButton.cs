@@ -345,7 +345,9 @@ namespace FenvoBex.Control
 		private void CreateClickRegion()
 		{
 			// Winding fill counts overlapping figures as inside. Reading Handle creates the window
-			// if it does not exist yet.
+			// if it does not exist yet. A region set before is released first.
+			if (clickRegionEnabled)
+				DestroyClickRegion();
 			pathData = new GraphicsPath();
 			pathData.FillMode = FillMode.Winding;
 			graphics = Graphics.FromHwnd(this.Handle);

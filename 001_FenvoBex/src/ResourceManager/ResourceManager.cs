@@ -20,10 +20,9 @@ namespace FenvoBex.ResourceManager
 		{
 			try
 			{
-				using(Stream ioRes = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
-				{
-					return Image.FromStream(ioRes);
-				}
+				// The stream stays open: the image reads from it for as long as it lives.
+				Stream ioRes = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+				return Image.FromStream(ioRes);
 			}
 			catch(Exception)
 			{
