@@ -8,8 +8,9 @@
  * until mixerSetControlDetails selects another. The values live in the process; when
  * $WIN32STUB_MIXER_STATE names a file they are also kept there, so other processes see them.
  * The structures are read as the callers (FenvoBex Mixer.cs) declare them for 64-bit Mono:
- * MIXERLINE packed to 2 bytes (172), MIXERLINECONTROLS and MIXERCONTROLDETAILS with their
- * pointer at offset 20, strings as one byte per character. Errors are the MMSYSERR_ and MIXERR_
+ * MIXERLINE packed to 2 bytes (172), MIXERLINECONTROLS with its pointer at offset 20, and
+ * MIXERCONTROLDETAILS packed to 1 byte as Windows lays it out in a 64-bit process (its
+ * pointer-wide union at 12, cbDetails at 20, paDetails at 24), strings as one byte per character. Errors are the MMSYSERR_ and MIXERR_
  * codes Windows gives. */
 #include <stdint.h>
 #include <stdio.h>
@@ -91,9 +92,9 @@ _Static_assert(sizeof(MIXERCAPS) == 48, "MIXERCAPS");
 _Static_assert(sizeof(MIXERCONTROL) == 148, "MIXERCONTROL");
 _Static_assert(sizeof(MIXERCONTROLDETAILS_LISTTEXT) == 72, "MIXERCONTROLDETAILS_LISTTEXT");
 
-/* MIXERLINECONTROLS and MIXERCONTROLDETAILS as Mixer.cs lays them out (explicit offsets). */
+/* MIXERLINECONTROLS as Mixer.cs lays it out (explicit offsets); MIXERCONTROLDETAILS packed. */
 #define MLC_SIZE 28
-#define MCD_SIZE 28
+#define MCD_SIZE 32
 
 typedef struct {
     uint32_t dest, source; /* source ~0u for a destination line */
@@ -430,8 +431,8 @@ static int details(uintptr_t obj, const uint8_t *mcd, uint32_t flags, const cont
     memcpy(&id, mcd + 4, 4);
     memcpy(channels, mcd + 8, 4);
     memcpy(items, mcd + 12, 4);
-    memcpy(cb, mcd + 16, 4);
-    memcpy(out, mcd + 20, sizeof *out);
+    memcpy(cb, mcd + 20, 4);
+    memcpy(out, mcd + 24, sizeof *out);
     if (size < MCD_SIZE)
         return MMSYSERR_INVALPARAM;
     rc = get_device(obj, flags & (MIXER_OBJECTF_HANDLE | MIXER_OBJECTF_TYPEMASK));

@@ -123,8 +123,8 @@ namespace Tests.DirectX
             Assert.Equal(new short[] { 2, 16 }, new[] { BitConverter.ToInt16(wav, 32), BitConverter.ToInt16(wav, 34) });
             Assert.Equal("data", System.Text.Encoding.ASCII.GetString(wav, 36, 4));
             Assert.Equal(dataBytes, BitConverter.ToInt32(wav, 40));
-            // Whole notification segments only: 16000 / 8 = 2000 bytes each.
-            Assert.Equal(0, dataBytes % 2000);
+            // Whole sample frames: the stop reads the last part of a notification segment too.
+            Assert.Equal(0, dataBytes % 2);
             Assert.Equal(input.Take(dataBytes).ToArray(), wav.Skip(44).ToArray());
         }
 
@@ -140,6 +140,13 @@ namespace Tests.DirectX
             Thread.Sleep(700);
             Assert.True(m_sound.RecordStop(), m_sound.m_last_error);
             Assert.False(m_sound.IsRecording());
+            AssertRecorded(file, input);
+            // Disposing while recording finishes the file and closes it.
+            file = Path.Combine(m_dir, "00000003.wav");
+            Assert.True(m_sound.Record(file), m_sound.m_last_error);
+            Thread.Sleep(700);
+            m_sound.Dispose();
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None)) { }
             AssertRecorded(file, input);
         }
 

@@ -65,6 +65,9 @@ namespace Tests.ResourceControl
                 Assert.True(log.DeleteEvent());
                 Assert.False(System.Diagnostics.EventLog.SourceExists(source));
                 Assert.False(System.Diagnostics.EventLog.Exists(m_name));
+                log.ClearLastError();
+                Assert.False(log.DeleteEvent());
+                Assert.Contains("削除できません", log.m_last_error);
             }
         }
 
@@ -76,6 +79,8 @@ namespace Tests.ResourceControl
             Assert.NotEqual("", bare.m_last_error);
             Assert.False(bare.CloseEvent());
             Assert.True(bare.OpenEvent(m_name, m_name + "Src"));
+            Assert.True(bare.Put("opened"));
+            Assert.Equal(1L, bare.GetCount());
             bare.ClearLastError();
             Assert.False(bare.OpenEvent(m_name, m_name + "Src"));
             Assert.Contains("既に", bare.m_last_error);

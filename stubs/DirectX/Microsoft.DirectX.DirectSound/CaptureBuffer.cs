@@ -39,7 +39,7 @@ namespace Microsoft.DirectX.DirectSound
 
         public int BufferBytes { get { return ring.Length; } }
 
-        internal bool Capturing { get { return capturing; } }
+        public bool Capturing { get { return capturing; } }
 
         public void Start(bool looping)
         {

@@ -47,7 +47,18 @@ namespace FenvoBex.DirectX
                     // Clear the flag before waking the thread so its loop sees false and stops.
                     Capturing = false;
                     NotificationEvent.Set();
+                    NotifyThread.Join();
                 }
+                // A recording still running is finished, so its file gets its sizes and is
+                // closed; then the buffers, devices, notify object and event are released.
+                if (Recording) RecordStop();
+                if (Writer != null) Writer.Close();
+                if (PlayBuffer != null) PlayBuffer.Dispose();
+                if (PlayDevice != null) PlayDevice.Dispose();
+                if (RecordNotify != null) RecordNotify.Dispose();
+                if (RecordBuffer != null) RecordBuffer.Dispose();
+                if (RecordDevice != null) RecordDevice.Dispose();
+                if (NotificationEvent != null) NotificationEvent.Close();
             }
             catch
             {
@@ -61,8 +72,10 @@ namespace FenvoBex.DirectX
 
             try
             {
-                // Each Play call creates a new device and buffer, replacing the references from
-                // the previous call.
+                // Each Play call creates a new device and buffer, after stopping and releasing
+                // those of the previous call.
+                if (PlayBuffer != null) PlayStop();
+                if (PlayDevice != null) PlayDevice.Dispose();
                 PlayDevice = new Device();
                 PlayDevice.SetCooperativeLevel(ptr, CooperativeLevel.Priority);
                 // The whole file named by name is loaded into the secondary buffer.
@@ -90,6 +103,8 @@ namespace FenvoBex.DirectX
             try
             {
                 // 장치 설정
+                if (PlayBuffer != null) PlayStop();
+                if (PlayDevice != null) PlayDevice.Dispose();
                 PlayDevice = new Device(device.id);
 
                 // 초기화
@@ -250,7 +265,8 @@ namespace FenvoBex.DirectX
             try
             {
                 PlayBuffer.Stop();
-                // Dropping the buffer makes IsPlaying return false afterwards.
+                // Releasing and dropping the buffer makes IsPlaying return false afterwards.
+                PlayBuffer.Dispose();
                 PlayBuffer = null;
             }
             catch (Exception e)
@@ -302,6 +318,8 @@ namespace FenvoBex.DirectX
             {
                 m_last_error = e.Message;
                 ret = false;
+                // A file made before the failure is closed again.
+                if (Writer != null && !Recording) { Writer.Close(); Writer = null; WaveFile = null; }
             }
 
             return ret;
@@ -338,6 +356,7 @@ namespace FenvoBex.DirectX
             {
                 m_last_error = e.Message;
                 ret = false;
+                if (Writer != null && !Recording) { Writer.Close(); Writer = null; WaveFile = null; }
             }
 
             return ret;
@@ -542,9 +561,9 @@ namespace FenvoBex.DirectX
                 if (LockSize < 0)
                     LockSize += CaptureBufferSize;
 
-                // Only whole segments are read. The remainder stays in the buffer and is picked up
-                // by a later call.
-                LockSize -= (LockSize % NotifySize);
+                // While capturing only whole segments are read; the remainder stays in the buffer
+                // and is picked up by a later call. Once stopped, the rest is read too.
+                LockSize -= (LockSize % (RecordBuffer.Capturing ? NotifySize : InputFormat.BlockAlign));
 
                 // Nothing complete has arrived yet, so nothing is written and the offsets stay as
                 // they are.

@@ -670,30 +670,24 @@ namespace FenvoBex.Multimedia
 		//   「和音を読み出せなければならないことを言ってすべき」意味の
 		//   サンプルデータの中のリードグループです。
 
-		[StructLayout(LayoutKind.Explicit, CharSet = CharSet.Auto)]
+		[StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Auto)]
 		public struct MIXERCONTROLDETAILS
 		{
 			/// <summary>
-			/// The explicit offsets mirror the native layout. hwndOwner and cMultipleItems share
-			/// offset 12 as a union: the list and select code write cMultipleItems, while hwndOwner
-			/// belongs only to the CUSTOM set mode.
+			/// Packed to 1 byte like the native struct. hwndOwner and cMultipleItems are a union
+			/// as wide as a pointer at offset 12, so cbDetails and paDetails follow it at 16 and 20
+			/// in a 32-bit process and at 20 and 24 in a 64-bit one. The list and select code
+			/// write cMultipleItems, while hwndOwner belongs only to the CUSTOM set mode.
 			/// </summary>
-			[FieldOffset(0)]
 			public UInt32 cbStruct;			// size in bytes of MIXERCONTROLDETAILS
-			[FieldOffset(4)]
 			public UInt32 dwControlID;		// control id to get/set details on
-			[FieldOffset(8)]
 			public UInt32 cChannels;		// number of channels in paDetails array
-			[FieldOffset(12)]
 			public IntPtr hwndOwner;		// for MIXER_SETCONTROLDETAILSF_CUSTOM
 			/// <summary>
-			/// This shares its storage with hwndOwner, so writing either one overwrites the other.
+			/// This is stored in hwndOwner, so writing either one overwrites the other.
 			/// </summary>
-			[FieldOffset(12)]
-			public UInt32 cMultipleItems;	// if _MULTIPLE, the number of items per channel
-			[FieldOffset(16)]
+			public UInt32 cMultipleItems { get { return (UInt32)(long)hwndOwner; } set { hwndOwner = (IntPtr)(long)value; } }	// if _MULTIPLE, the number of items per channel
 			public UInt32 cbDetails;		// size of _one_ details_XX struct
-			[FieldOffset(20)]
 			public IntPtr paDetails;		// pointer to array of details_XX structs
 
 		}
@@ -1215,19 +1209,19 @@ namespace FenvoBex.Multimedia
 				// This clears the field before the out parameter fills it. The early return above
 				// guarantees it was already zero here.
 				m_hMixer = IntPtr.Zero;
-				// The HANDLE flag together with IntPtr.Zero as the device makes winmm treat the
-				// second argument as a mixer ID, which opens the first mixer device. No callback
-				// is registered, so line changes are not reported.
+				// The MIXER flag makes winmm take IntPtr.Zero as mixer ID 0, the first mixer
+				// device. No callback is registered, so line changes are not reported.
 				err_num = (MMErrors)mixerOpen(out m_hMixer, 
 					IntPtr.Zero,
 					IntPtr.Zero,
 					IntPtr.Zero, 
-					MIXER_OBJECTFLAG.HANDLE);
+					MIXER_OBJECTFLAG.MIXER);
 
 				// Open builds the control list straight away so that m_dwLineID,
 				// m_dwSelectControlID and m_dwMultipleItems are filled before any Select call. If
-				// the list cannot be built, the code from that step replaces the mixerOpen result.
-				if (GetControlList() == null)
+				// the list cannot be built, the code from that step replaces the mixerOpen result;
+				// a failed mixerOpen keeps its own code.
+				if (err_num == MMErrors.MMSYSERR_NOERROR && GetControlList() == null)
 				{
 					//エラー
 					err_num = m_last_error_code;

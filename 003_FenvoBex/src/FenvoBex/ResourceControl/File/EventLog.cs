@@ -49,16 +49,16 @@ namespace FenvoBex.ResourceControl.File {
 
         public EventLog(string event_name, string source_name) {
             this.ClearLastError();
-            OpenEvent(event_name, source_name);
-            // If OpenEvent failed, m_log is null here and the constructor throws, unlike the other
-            // methods which record the error.
+            // If OpenEvent failed, its error stays recorded and m_log stays null, as in the other
+            // methods.
+            if (!OpenEvent(event_name, source_name)) return;
             m_log.Log = event_name;
             m_log.Source = source_name;
         }
 
         public EventLog(string machine_name, string event_name, string source_name) {
             this.ClearLastError();
-            OpenEvent(event_name, source_name);
+            if (!OpenEvent(event_name, source_name)) return;
             m_log.Log = event_name;
             m_log.Source = source_name;
             // The machine is set after Log and Source, and the source is checked or created only
@@ -93,10 +93,12 @@ namespace FenvoBex.ResourceControl.File {
         // エントリー処理イベント
         private void event_Control(object source, System.Diagnostics.EntryWrittenEventArgs e) {
             // イベント呼び出し
-            if (m_written != null) {
+            // Read once: a handler removed on another thread cannot null it between check and call.
+            EventHandler_Written written = m_written;
+            if (written != null) {
                 // This runs on the thread that raises System.Diagnostics.EventLog.EntryWritten,
                 // not on the caller's thread.
-                m_written(this,
+                written(this,
                     e.Entry.ReplacementStrings,
                     e.Entry.Data,
                     (EventLog.EntryType)e.Entry.EntryType,
@@ -169,9 +171,8 @@ namespace FenvoBex.ResourceControl.File {
                     System.Diagnostics.EventLog.CreateEventSource(source_name, event_name);
                 }
 
-                // Log and Source are not set here. The constructors set them afterwards, so a bare
-                // OpenEvent call leaves them empty.
-                System.Diagnostics.EventLog tmp = new System.Diagnostics.EventLog();
+                // Log and Source are set from the given names, so a bare OpenEvent call can write.
+                System.Diagnostics.EventLog tmp = new System.Diagnostics.EventLog(event_name, ".", source_name);
 
                 this.m_log = tmp;
 
@@ -279,9 +280,13 @@ namespace FenvoBex.ResourceControl.File {
         public bool DeleteEvent() {
             bool ret = false;
             try {
-                // The source is removed first and then the log.
-                sDeleteEventSource(m_log.Source, m_log.MachineName);
-                sDeleteEvent(m_log.Log, m_log.MachineName);
+                // The source is removed first and then the log. A step that fails is an error.
+                if (!sDeleteEventSource(m_log.Source, m_log.MachineName)) {
+                    throw new Exception("EventLog エラー情報: イベントソースを削除できません。");
+                }
+                if (!sDeleteEvent(m_log.Log, m_log.MachineName)) {
+                    throw new Exception("EventLog エラー情報: イベントログを削除できません。");
+                }
 
                 ret = true;
             }
