@@ -102,11 +102,13 @@ namespace Tests.ResourceControl
             string dest = Path.Combine(m_tmp, "copy");
 
             Assert.True(dc.CopyDirectoris(dest, true));
+            Assert.Equal("a.txt", File.ReadAllText(Path.Combine(dest, "a.txt")));
+            Assert.False(File.Exists(Path.Combine(dest, "b.dat")));
             Assert.Equal("sub1/x.txt", File.ReadAllText(Path.Combine(dest, "sub1", "x.txt")));
             Assert.True(File.Exists(Path.Combine(dest, "sub1", "deep", "y.txt")));
             Assert.True(Directory.Exists(Path.Combine(dest, "sub2")));
             Assert.False(File.Exists(Path.Combine(dest, "sub2", "z.dat")));
-            Assert.Equal(new[] { "/sub1", "/sub1/deep", "/sub1/deep/y.txt", "/sub1/x.txt", "/sub2" }, progress.OrderBy(p => p));
+            Assert.Equal(new[] { "/a.txt", "/c.txt", "/sub1", "/sub1/deep", "/sub1/deep/y.txt", "/sub1/x.txt", "/sub2" }, progress.OrderBy(p => p));
 
             refuse = "y.txt";
             Assert.False(dc.CopyDirectoris(dest, true));

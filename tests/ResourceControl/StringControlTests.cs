@@ -27,6 +27,7 @@ namespace Tests.ResourceControl
             Assert.Equal("41-42", sc.string_to_hexa("AB"));
             Assert.Equal("AB", sc.hexa_to_string("41 42"));
             Assert.Equal(new byte[] { 0x41, 0x42 }, sc.string_to_byte("AB"));
+            Assert.Equal("cd", sc.ToStringFromByteArray(Encoding.Unicode.GetBytes("abcdef"), 4, 4));
         }
 
         [Fact]
@@ -48,7 +49,7 @@ namespace Tests.ResourceControl
         {
             var sc = new StringControl();
             Assert.Equal(new[] { 192, 168, 0, 10 }, sc.ToByteIPArrayFromString("192.168.0.10"));
-            Assert.Equal(new[] { 10, 1, 0, 0 }, sc.ToByteIPArrayFromString("10.1"));
+            Assert.Null(sc.ToByteIPArrayFromString("10.1"));
             Assert.NotEqual("", sc.error);
         }
 

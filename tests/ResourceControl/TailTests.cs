@@ -49,11 +49,36 @@ namespace Tests.ResourceControl
                 Append("three\n");
                 Assert.True(WaitFor(() => { lock (lines) return lines.Count >= 3; }));
                 Assert.Equal(new[] { "one", "two", "three" }, lines);
+                File.WriteAllText(m_file, "new\n");    // truncated, as a rotated log
+                Assert.True(WaitFor(() => { lock (lines) return lines.Count >= 4; }));
+                Assert.Equal("new", lines[3]);
 
                 Assert.True(tail.StopTail());
                 Append("after\n");
                 Thread.Sleep(400);
-                Assert.Equal(3, lines.Count);
+                Assert.Equal(4, lines.Count);
+            }
+        }
+
+        [Fact]
+        public void StopDuringANotificationRaisesStopNotError()
+        {
+            File.WriteAllText(m_file, "");
+            string error = null;
+            var busy = new ManualResetEvent(false);
+            var stopped = new ManualResetEvent(false);
+            using (var tail = new Tail(""))
+            {
+                tail.event_TailNotify += (s, line) => { busy.Set(); Thread.Sleep(1000); };
+                tail.event_TailError += (s, m) => error = m;
+                tail.event_TailStop += s => stopped.Set();
+                Assert.True(tail.StartTail(m_file));
+                Thread.Sleep(300);
+                Append("line\n");
+                Assert.True(busy.WaitOne(5000));
+                Assert.True(tail.StopTail());
+                Assert.True(stopped.WaitOne(5000));
+                Assert.Null(error);
             }
         }
 

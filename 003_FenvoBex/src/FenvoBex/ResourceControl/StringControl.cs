@@ -409,8 +409,7 @@ namespace FenvoBex.ResourceControl
 			try
 			{
 				token[0]=char.Parse(".");
-				// At most 4 parts; a missing or non-numeric part stops the loop, leaving the
-				// remaining entries at 0 and only setting error.
+				// At most 4 parts; a missing or non-numeric part sets error and returns null.
 				buffer = data.Split(token,4);
 				for(i=0;i<4;i++)
 				{
@@ -420,6 +419,7 @@ namespace FenvoBex.ResourceControl
 			catch(Exception e)
 			{
 				m_last_error = e.Message;
+				ret = null;
 			}
 			return ret;
 		}
@@ -497,9 +497,8 @@ namespace FenvoBex.ResourceControl
 			char c;
 			try
 			{
-				// length is compared with the absolute index, so it acts as an end position, not a
-				// count from start_index; a zero char ends the text early.
-				for(i = start_index;i < data.Length && i<length;i+=2)
+				// length counts bytes from start_index; a zero char ends the text early.
+				for(i = start_index;i < data.Length && i<start_index+length;i+=2)
 				{
 					c = BitConverter.ToChar(data,i);
 					if(c == 0)break;

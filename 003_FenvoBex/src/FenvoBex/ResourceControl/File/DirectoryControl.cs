@@ -519,8 +519,7 @@ namespace FenvoBex.ResourceControl.File
 			try{
 				m_dir = new DirectoryInfo( path );
 				if( !this.Exists ){
-					this.Create();
-					result = true;
+					result = this.Create();
 				}
 
 			}
@@ -779,6 +778,19 @@ namespace FenvoBex.ResourceControl.File
 				else{
 					if( !dst.Exists ){
 						dst.Create();
+					}
+				}
+
+				// This folder's own files are handed to event_Copy as in CopySubDirectoris.
+				if( m_copy_handler != null ){
+					//ファイル複写
+					foreach( FileInfo file in this.GetFiles() ){
+						if( !m_copy_handler( this, file.FullName, dst_base_name + "\\" + file.Name ) ){
+							throw new Exception("処理が中断されました。");
+						}
+						if( m_copy_progress_handler != null ){
+							m_copy_progress_handler( this, file.FullName, dst_base_name + "\\" + file.Name );
+						}
 					}
 				}
 

@@ -127,6 +127,11 @@ namespace FenvoBex.ResourceControl.File
 						// Polls every 100 ms; the loop ends only when m_tail_loop is cleared or on
 						// an exception.
 						Thread.Sleep(100);
+						// A file cut shorter (truncated or recreated) is read again from its start.
+						if (reader.BaseStream.Length < len)
+						{
+							len = 0;
+						}
 						// ファイルサイズの比較
 						if (reader.BaseStream.Length != len)
 						{	// 監視済みストリーム長分読み飛ばす
@@ -153,6 +158,10 @@ namespace FenvoBex.ResourceControl.File
 					reader.Close();
 				}
 			}
+			catch (ThreadAbortException)
+			{	// StopTail's Abort is no error; the thread goes on to raise the stop event
+				Thread.ResetAbort();
+			}
 			catch (Exception e)
 			{
 				m_last_error = e.Message;
@@ -168,7 +177,7 @@ namespace FenvoBex.ResourceControl.File
 					m_last_error = ee.Message;
 				}
 			}
-			// Raised after both normal and error exits, on the tail thread.
+			// Raised after normal, error and stopped exits, on the tail thread.
 			if (event_TailStop != null)
 			{
 				event_TailStop(this);
