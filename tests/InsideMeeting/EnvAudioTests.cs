@@ -70,10 +70,22 @@ namespace Tests.InsideMeeting
                 input.SelectedIndex = input.Items.Count - 1;
                 output.SelectedIndex = output.Items.Count - 1;
                 source.SelectedIndex = source.SelectedIndex == 0 ? 1 : 0;
-                typeof(Env).GetMethod("button6_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(env, new object[] { null, EventArgs.Empty });
+                Action apply = () => typeof(Env).GetMethod("button6_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(env, new object[] { null, EventArgs.Empty });
+                apply();
 
                 Until(() => main.m_sound_input_device.description == (string)input.SelectedItem
                     && main.m_sound_output_device.description == (string)output.SelectedItem);
+                Assert.Equal(source.SelectedItem, Mixer());
+                Assert.Equal(source.SelectedItem, main.m_mixer_control.name);
+
+                // An input with no selection is left as it is; the output and the mixer still apply.
+                string kept = main.m_sound_input_device.description;
+                input.SelectedIndex = -1;
+                output.SelectedIndex = 0;
+                source.SelectedIndex = source.SelectedIndex == 0 ? 1 : 0;
+                apply();
+                Until(() => main.m_sound_output_device.description == (string)output.SelectedItem);
+                Assert.Equal(kept, main.m_sound_input_device.description);
                 Assert.Equal(source.SelectedItem, Mixer());
                 Assert.Equal(source.SelectedItem, main.m_mixer_control.name);
             }

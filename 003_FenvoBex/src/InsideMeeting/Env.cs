@@ -395,8 +395,8 @@ namespace InsideMeeting
 			//選択されたデバイス
 			string selected_device = "";
 
-			// Any failure here leaves the remaining combo boxes partly filled with no message,
-			// because the catch below is empty.
+			// Any failure here leaves the remaining combo boxes partly filled; the catch below shows
+			// its message on the status bar.
 			try
 			{
 				//エンコーダーデバイスの列挙
@@ -464,7 +464,7 @@ namespace InsideMeeting
 						//コンボボックスのデフォルト値に入れる
 						comboBox3.SelectedItem = c.name;
 						// When no stored name matches, the first control is chosen below; if the
-						// list is empty, that assignment throws and the empty catch swallows it.
+						// list is empty, that assignment throws and the catch shows it.
 						selected = true;
 					}
 				}
@@ -476,8 +476,9 @@ namespace InsideMeeting
 					comboBox3.SelectedIndex = 0;
 				}
 			}
-			catch
+			catch ( Exception f )
 			{
+				status.Text = f.Message;
 			}
 		}
 
@@ -554,6 +555,7 @@ namespace InsideMeeting
 						{
 							Application.DoEvents();
 						}
+						pr.Dispose();
 					}
 				}
 			}
@@ -592,11 +594,18 @@ namespace InsideMeeting
 		/// </summary>
 		private void button6_Click(object sender, System.EventArgs e)
 		{
-			//skypeのコマンドで音声入力デバイスを設定
-			m_parent.SkypeSendCommand( "SET AUDIO_IN " + comboBox1.SelectedItem.ToString() ); 
+			// A device with no selection (the current one was not listed) is not sent.
+			if ( comboBox1.SelectedItem != null )
+			{
+				//skypeのコマンドで音声入力デバイスを設定
+				m_parent.SkypeSendCommand( "SET AUDIO_IN " + comboBox1.SelectedItem.ToString() ); 
+			}
 
-			//skypeのコマンドで音声出力デバイスを設定
-			m_parent.SkypeSendCommand( "SET AUDIO_OUT " + comboBox2.SelectedItem.ToString() );
+			if ( comboBox2.SelectedItem != null )
+			{
+				//skypeのコマンドで音声出力デバイスを設定
+				m_parent.SkypeSendCommand( "SET AUDIO_OUT " + comboBox2.SelectedItem.ToString() );
+			}
 
 			//Mixerコントロール制御ポインタ格納用
 			ControlList[] controlList = null;
@@ -625,8 +634,9 @@ namespace InsideMeeting
 					}
 				}
 			}
-			catch
+			catch ( Exception f )
 			{
+				status.Text = f.Message;
 			}
 		}
 
@@ -704,6 +714,7 @@ namespace InsideMeeting
 							{
 								Application.DoEvents();
 							}
+							pr.Dispose();
 						}
 					}
 				}

@@ -1351,6 +1351,10 @@ namespace InsideMeeting
 
 		/// <summary>画面のキャプチャー</summary>
 		private void CaptureScreen() {
+			// A button-up with no window pick in progress (a click on the form) leaves the cursor.
+			if(this.m_capture_flag == false) {
+				return;
+			}
 			this.WriteLog(2,"画面キャプチャー実行",null);
 			Capsule.Platform_Win32.ReleaseCapture();
 			this.conferenceControl1.Cursor = this.m_stock_cursor;
@@ -1375,6 +1379,7 @@ namespace InsideMeeting
 					// just before the grab.
 					this.Activate();
 					img.Save(file_name);
+					img.Dispose();
 					img = null;
 					SetConference(file_name);
 				}
@@ -1750,7 +1755,7 @@ namespace InsideMeeting
 					save_info = new System.IO.FileInfo(this.openFileDialog1.FileName);
 					// The file is copied into the conference folder under a running "{count:d4}_"
 					// prefix, so same-named files from different sources do not collide.
-					save_info = save_info.CopyTo(String.Format(this.GetCurrentConferenceDir() + "{0:d4}_" + save_info.Name,this.comboBox2.Items.Count),true);
+					save_info = save_info.CopyTo(String.Format(this.GetCurrentConferenceDir() + "{0:d4}_{1}",this.comboBox2.Items.Count,save_info.Name),true);
 					SetConference(save_info.FullName);
 				} 
 				catch(Exception exce) {
@@ -1915,7 +1920,7 @@ namespace InsideMeeting
 				// Only the first dropped file is used.
 				this.WriteLog(2,"DragDrop -> " + files[0],null);
 				save_info = new System.IO.FileInfo(files[0]);
-				save_info = save_info.CopyTo(String.Format(this.GetCurrentConferenceDir() + "{0:d4}_" + save_info.Name,this.comboBox2.Items.Count),true);
+				save_info = save_info.CopyTo(String.Format(this.GetCurrentConferenceDir() + "{0:d4}_{1}",this.comboBox2.Items.Count,save_info.Name),true);
 				SetConference(save_info.FullName);
 			} 
 			catch(Exception exce) {
@@ -2461,6 +2466,8 @@ namespace InsideMeeting
 				System.Drawing.StringFormat format = System.Drawing.StringFormat.GenericTypographic;
 				format.FormatFlags |= System.Drawing.StringFormatFlags.NoClip;
 				conferenceControl1.DrawConferenceText(font,brush,communes[6],System.Convert.ToInt32(communes[3]),System.Convert.ToInt32(communes[4]),format);		
+				font.Dispose();
+				brush.Dispose();
 			}
 			catch {
 			}
@@ -2548,7 +2555,15 @@ namespace InsideMeeting
 						else {
 							manager.NextSaveTiff(generate_image);
 						}
+						// The TIFF holds its own copy of the page, so the canvas, the page and the
+						// memo (which keeps its file open) are released here.
+						generate_image.Dispose();
+						image.Dispose();
+						if(mate != null) {
+							mate.Dispose();
+						}
 					}
+					conf_manager.Dispose();
 				}
 				// StopSaveTiff closes the multi-page file after the last page.
 				manager.StopSaveTiff();
