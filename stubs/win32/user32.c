@@ -477,8 +477,9 @@ intptr_t SendMessageTimeout(intptr_t hwnd, uint32_t msg, intptr_t wparam, intptr
 {
     note_domain();
     if (msg == WM_COPYDATA) {
+        /* As Windows does, the client gets the Length (cbData) bytes of the text, no more. */
         struct copydata *cd = (struct copydata *)lparam;
-        intptr_t ok = cd != NULL && cd->data != NULL && to_client((int32_t)hwnd, cd->data, strlen(cd->data));
+        intptr_t ok = cd != NULL && cd->data != NULL && cd->length > 0 && to_client((int32_t)hwnd, cd->data, (size_t)cd->length);
         if (result != NULL)
             *(intptr_t *)result = ok;
         return ok;

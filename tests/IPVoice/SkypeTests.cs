@@ -139,6 +139,8 @@ namespace Tests.IPVoice
             Assert.Equal(0, Member(a, "bob").status);
             Pump(() => received.Count == 2);
             Assert.Equal("DRAW_PEN,1", received[1]);
+            Assert.True(a.SkypeSendCustomCommand("SUBJECT_CHANGE 会議 資料"), a.GetLastError());
+            Assert.Equal("SUBJECT_CHANGE 会議 資料", received[2]);
         }
 
         [Fact]

@@ -384,6 +384,7 @@ namespace Norlalio.Network.IPVoice {
 				// ATTACH message, which sets skypeHandler asynchronously. A nonzero return only
 				// means the broadcast went out.
 				iReturn = SendMessage( HWND_BROADCAST, this.WM_SKYPECONTROLAPIDISCOVER , (int)this.Handle, ref cds);
+				Marshal.FreeHGlobal(lpbuf);
 
 				if(iReturn == 0) {
 					throw new Exception("Connect():Skypeに接続できませんでした。( ErrorCode=" + iReturn.ToString() + " )");
@@ -716,9 +717,9 @@ namespace Norlalio.Network.IPVoice {
 				}
 				ds.ID			= "1";
 				ds.Data			= command;
-				// Length counts the characters plus one for a terminator. CopyDataStruct is
-				// marshalled as the lParam of WM_COPYDATA.
-				ds.Length		= ds.Data.Length + 1;
+				// Length counts the ANSI bytes Data is marshalled to, plus one for a terminator.
+				// CopyDataStruct is marshalled as the lParam of WM_COPYDATA.
+				ds.Length		= Encoding.Default.GetByteCount(ds.Data) + 1;
 				IntPtr		pdwResult;
 				// SMTO_BLOCK holds this thread until the client answers or m_timeout expires. A
 				// zero result means failure or timeout.
@@ -911,7 +912,7 @@ namespace Norlalio.Network.IPVoice {
 						}
 					} else if(split[6] == Skype_WordUSER_NoWaitCOMMAND) {
 						if(this.event_ReceiveUserCommand != null) {
-							event_ReceiveUserCommand(split[7]);
+							event_ReceiveUserCommand(string.Join(" ", split, 7, split.Length - 7));
 						}
 					} else if(split[6] == Skype_WordUSER_COMMAND) {
 						// USER_COMMAND is ACKed before the handler runs, so the sender's wait is
@@ -920,7 +921,7 @@ namespace Norlalio.Network.IPVoice {
 										+ Skype_WordDatagram + " " + split_list[0] + ":" + split_list[1] + " " + Skype_WordACK;
 						this.SkypeSendCommand(response);
 						if(this.event_ReceiveUserCommand != null) {
-							event_ReceiveUserCommand(split[7]);
+							event_ReceiveUserCommand(string.Join(" ", split, 7, split.Length - 7));
 						}
 					} else if(split[6].StartsWith(Skype_WordSTART_TRANS)) {
 						if(event_StartReceiveData != null) {
@@ -1066,14 +1067,14 @@ namespace Norlalio.Network.IPVoice {
 						}
 					} else if(split[5] == Skype_WordUSER_NoWaitCOMMAND) {
 						if(this.event_ReceiveUserCommand != null) {
-							event_ReceiveUserCommand(split[6]);
+							event_ReceiveUserCommand(string.Join(" ", split, 6, split.Length - 6));
 						}
 					} else if(split[5] == Skype_WordUSER_COMMAND) {
 						response		= Skype_AlterApplication + Skype_ApplicationName + " "
 										+ Skype_WordDatagram + " " + split_list[0] + ":" + split_list[1] + " " + Skype_WordACK;
 						this.SkypeSendCommand(response);
 						if(this.event_ReceiveUserCommand != null) {
-							event_ReceiveUserCommand(split[6]);
+							event_ReceiveUserCommand(string.Join(" ", split, 6, split.Length - 6));
 						}
 					} else if(split[5].StartsWith(Skype_WordSTART_TRANS)) {
 						if(event_StartReceiveData != null) {
@@ -1154,6 +1155,7 @@ namespace Norlalio.Network.IPVoice {
 				cds.lpData			= lpbuf;
 
 				iReturn = SendMessage( HWND_BROADCAST, this.WM_SKYPECONTROLAPIDISCOVER , (int)this.Handle, ref cds);
+				Marshal.FreeHGlobal(lpbuf);
 
 				if(iReturn == 0) {
 					throw new Exception("SkypeConnect():Skypeに接続できませんでした。( ErrorCode=" + iReturn.ToString() + " )");
@@ -1403,17 +1405,23 @@ namespace Norlalio.Network.IPVoice {
 							this.m_call_number.Add(mr);
 
 							if(!SkypeSendCommand("ALTER APPLICATION inside_meeting CONNECT " + mr.partner_handle)) {
+								this.m_call_number.Remove(mr);
 								throw new Exception(this.m_last_error);
 							}
 						}
 					}
 				}
-            } catch {
+            } catch(Exception e) {
+				this.m_last_error = e.Message;
+				if(this.event_Error != null) {
+					this.event_Error(m_last_error);
+				}
 			}
 		}
 		protected void SendConnectList() {
 			StringBuilder			sb				= new StringBuilder();
 			string					command			= "";
+			bool					sent			= true;
 			try {
 				// With fewer than two members there is no other participant to share with.
 				if(this.m_call_number.Count < 2) return;
@@ -1432,11 +1440,19 @@ namespace Norlalio.Network.IPVoice {
 
 					//- 送信コマンド
 					if(!SkypeSendCommand(command)) {
-						throw new Exception("ファイル転送開始コマンドの送信に失敗しました。");
+						sent				= false;
 					}
 					Application.DoEvents();
 				}
-			} catch {
+				// A member the list failed to reach does not stop it reaching the others.
+				if(!sent) {
+					throw new Exception("接続リストの送信に失敗しました。");
+				}
+			} catch(Exception e) {
+				this.m_last_error = e.Message;
+				if(this.event_Error != null) {
+					this.event_Error(m_last_error);
+				}
 			}
 		}
 		#endregion // OBSOLETE:Event Handlers ?
