@@ -1,4 +1,4 @@
-// Example for the 001 library: a window with a graphic button limited to a circle, an echoed
+// Example for the FenvoBex.Controls library: a window with a graphic button limited to a circle, an echoed
 // pair of toggle buttons, a radio group of panel buttons, a button shaped to a bitmap and the
 // meeting program's pen cursor and image loaded from the library. An optional argument closes it after N s.
 using System;

@@ -1,4 +1,4 @@
-// Example for the 003 library: string utilities, a size-rotated log and a folder listing.
+// Example for the FenvoBex library: string utilities, a size-rotated log and a folder listing.
 // Run with MONO_IOMAP=all: LogControl joins its folder and file names with '\'.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Example for the 002 library: draws a picture and saves it as JPEG, writes a rotated log,
+// Example for the TelroRex library: draws a picture and saves it as JPEG, writes a rotated log,
 // downloads from a server it starts on 127.0.0.1 (then resumes a cut file), sends itself a
 // multicast datagram and encrypts a string. Run with MONO_IOMAP=all (the log joins names with '\').
 using System;
