@@ -896,7 +896,7 @@ namespace InsideMeeting
 		public void frmMain_event_ReceiveUserCommand(string data) {
 			string[] command_op = null;
 			try {
-				this.WriteLog(2,"カスタムコマンド受信 -> " + (string)data,null);
+				this.WriteLog(2,"カスタムコマンド受信 -> " + data,null);
 				// Packets use both ':' and ' ' as separators, so element 0 is the command word and
 				// the numeric fields follow it.
 				command_op = data.Split(new char[] { ' ',':' });
@@ -973,7 +973,7 @@ namespace InsideMeeting
 			// busy flag as it was, while an accepted one sets it until the stop or cancel
 			// notification clears it.
 			if(this.CheckBusy()) {
-				this.WriteLog(2,"ファイル受信拒否 -> " + (string)file_name,null);
+				this.WriteLog(2,"ファイル受信拒否 -> " + file_name,null);
 				return false;
 			}
 			else {
@@ -988,11 +988,11 @@ namespace InsideMeeting
 			// Empty names, "." and ".." are rejected along with bad file-name characters. Each of
 			// these refusals clears the busy flag again, because nothing else will.
 			if(string.IsNullOrEmpty(receive_name) || receive_name == "." || receive_name == ".." || receive_name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0) {
-				this.WriteLog(2,"ファイル受信拒否 -> " + (string)file_name,null);
+				this.WriteLog(2,"ファイル受信拒否 -> " + file_name,null);
 				SetBusy(false);
 				return false;
 			}
-			this.WriteLog(2,"ファイル受信許可 -> " + (string)file_name,null);
+			this.WriteLog(2,"ファイル受信許可 -> " + file_name,null);
 			this.m_progress.Start(this);
 			// The ref name is rewritten, so the received file always lands in the current
 			// conference folder under its bare name.
@@ -1013,7 +1013,7 @@ namespace InsideMeeting
 		/// <summary>ファイル着信完了通知</summary>
 		public bool frmMain_event_StopReceiveData(string file_name) {
 			try {
-				this.WriteLog(2,"ファイル受信完了 -> " + (string)file_name,null);
+				this.WriteLog(2,"ファイル受信完了 -> " + file_name,null);
 				this.m_progress.Stop();
 				SetBusy(false);
 				comboBox2.SuspendLayout();
@@ -1201,7 +1201,7 @@ namespace InsideMeeting
 				lock(this.m_log) {
 					// The entry source is the window title, which includes the version.
 					this.m_log.Source = Text;
-					category = (short)0;
+					category = 0;
 					switch(id) {
 						//イベント - ペン操作ログ
 						case 2: {
@@ -1374,7 +1374,7 @@ namespace InsideMeeting
 					// becomes "0003_画面キャプチャー.jpg".
 					file_name = String.Format(this.GetCurrentConferenceDir() + "{0:d4}_画面キャプチャー.jpg",this.comboBox2.Items.Count);
 					System.Drawing.Image img;
-					img = (System.Drawing.Image)FenvoBex.Capture.Capture.GetWindowCaptureAsBitmap(hwnd);
+					img = FenvoBex.Capture.Capture.GetWindowCaptureAsBitmap(hwnd);
 					// The form is brought back before saving, since the target window was raised
 					// just before the grab.
 					this.Activate();
@@ -1447,7 +1447,7 @@ namespace InsideMeeting
 					case (int)EnumPenType.FILL_BOX:
 					case (int)EnumPenType.ARC:
 					case (int)EnumPenType.FILL_ARC: {
-						conferenceControl1.DrawConferencePen((EnumPenType)pen_type,(float)pen_size,System.Drawing.Color.FromArgb(pen_color),blend_value,new System.Drawing.Point(start_x,start_y),new System.Drawing.Point(stop_x,stop_y),null,null,m_pen_style,m_start_cap,m_end_cap);
+						conferenceControl1.DrawConferencePen((EnumPenType)pen_type,pen_size,System.Drawing.Color.FromArgb(pen_color),blend_value,new System.Drawing.Point(start_x,start_y),new System.Drawing.Point(stop_x,stop_y),null,null,m_pen_style,m_start_cap,m_end_cap);
 						break;
 					}
 				}

@@ -31,7 +31,7 @@ namespace FenvoBex.Capture
                 // message with a 1000 ms timeout, then the window class's small icon, then a
                 // second message with the same timeout.
                 Win32.Win32.SendMessageTimeout(
-                    hWnd, 0x7F, 0, 0, (int)0x0002, 1000, out retval);
+                    hWnd, 0x7F, 0, 0, 0x0002, 1000, out retval);
 
                 System.IntPtr hIcon = new System.IntPtr(retval);
 
@@ -47,7 +47,7 @@ namespace FenvoBex.Capture
                 if (hIcon == System.IntPtr.Zero)
                 {
                     Win32.Win32.SendMessageTimeout(
-                        hWnd, 0x0037, 0, 0, (int)0x0002, 1000, out retval);
+                        hWnd, 0x0037, 0, 0, 0x0002, 1000, out retval);
 
                     hIcon = new System.IntPtr(retval);
                 }

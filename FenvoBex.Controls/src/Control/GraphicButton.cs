@@ -448,8 +448,6 @@ namespace FenvoBex.Control
 
 		protected void OnGraphicButtonStateEchoHandler(object sender, GraphicButtonStateEventArgs e)
 		{
-			GraphicButtonBase myButtonItem = (GraphicButtonBase)e.ButtonItem;
-
 			this.EchoButtonState(e.ButtonState);
 		}
 

@@ -1304,7 +1304,7 @@ namespace FenvoBex.Multimedia
 				// The assignment both records the winmm result in m_last_error_code and yields it
 				// for the check below. After a successful call, m_last_error_code stays
 				// MMSYSERR_NOERROR.
-				MMErrors err_num = (MMErrors)(m_last_error_code = (MMErrors)mixerGetLineInfo(
+				MMErrors err_num = (m_last_error_code = (MMErrors)mixerGetLineInfo(
 					m_hMixer, ref pmxl, (uint)MIXER_OBJECTFLAG.HANDLE |
 					(uint)MIXER_GETLINEINFO.COMPONENTTYPE));
 
@@ -1332,7 +1332,7 @@ namespace FenvoBex.Multimedia
 				pmxlc.pamxctrl = pList_mixercontrol;
 				pmxlc.cbmxctrl = (uint)Marshal.SizeOf(typeof(MIXERCONTROL));
 
-				err_num = (MMErrors)(m_last_error_code = (MMErrors)mixerGetLineControls(
+				err_num = (m_last_error_code = (MMErrors)mixerGetLineControls(
 					m_hMixer, ref pmxlc, (uint)MIXER_OBJECTFLAG.HANDLE |
 					(uint)MIXER_GETLINECONTROLSFLAG.ONEBYTYPE));
 
@@ -1369,7 +1369,7 @@ namespace FenvoBex.Multimedia
 				pmxcd.paDetails = pmxcdMultipleItems;
 
 				// LISTTEXT asks for the name of each MUX item instead of its on/off value.
-				err_num = (MMErrors)(m_last_error_code = (MMErrors)mixerGetControlDetails(
+				err_num = (m_last_error_code = (MMErrors)mixerGetControlDetails(
 					m_hMixer, ref pmxcd, (uint)MIXER_OBJECTFLAG.HANDLE |
 					(uint)MIXER_GETCONTROLDETAILSFLAG.LISTTEXT));
 
@@ -1443,7 +1443,7 @@ namespace FenvoBex.Multimedia
 
 				// This looks up the recording destination line in the same way as GetControlList:
 				// a mixer handle plus lookup by component type DST_WAVEIN.
-				MMErrors err_num = (MMErrors)(m_last_error_code = (MMErrors)mixerGetLineInfo(
+				MMErrors err_num = (m_last_error_code = (MMErrors)mixerGetLineInfo(
 					m_hMixer, ref pmxl, (uint)MIXER_OBJECTFLAG.HANDLE |
 					(uint)MIXER_GETLINEINFO.COMPONENTTYPE));
 
@@ -1468,7 +1468,7 @@ namespace FenvoBex.Multimedia
 				pmxlc.pamxctrl = pList_mixercontrol;
 				pmxlc.cbmxctrl = (uint)Marshal.SizeOf(typeof(MIXERCONTROL));
 
-				err_num = (MMErrors)(m_last_error_code = (MMErrors)mixerGetLineControls(
+				err_num = (m_last_error_code = (MMErrors)mixerGetLineControls(
 					m_hMixer, ref pmxlc, (uint)MIXER_OBJECTFLAG.HANDLE |
 					(uint)MIXER_GETLINECONTROLSFLAG.ONEBYTYPE));
 
@@ -1496,7 +1496,7 @@ namespace FenvoBex.Multimedia
 				pmxcd.cbDetails = (uint)Marshal.SizeOf(typeof(MIXERCONTROLDETAILS_LISTTEXT));
 				pmxcd.paDetails = pmxcdMultipleItems;
 
-				err_num = (MMErrors)(m_last_error_code = (MMErrors)mixerGetControlDetails(
+				err_num = (m_last_error_code = (MMErrors)mixerGetControlDetails(
 					m_hMixer, ref pmxcd, (uint)MIXER_OBJECTFLAG.HANDLE |
 					(uint)MIXER_GETCONTROLDETAILSFLAG.LISTTEXT));
 
@@ -1579,7 +1579,7 @@ namespace FenvoBex.Multimedia
 				pmxcd.cbDetails = (uint)Marshal.SizeOf(typeof(MIXERCONTROLDETAILS_BOOLEAN));
 				pmxcd.paDetails = pBools;
 
-				MMErrors err_num = (MMErrors)(m_last_error_code = (MMErrors)mixerGetControlDetails(
+				MMErrors err_num = (m_last_error_code = (MMErrors)mixerGetControlDetails(
 					m_hMixer, ref pmxcd,
 					(uint)MIXER_OBJECTFLAG.HANDLE | (uint)MIXER_GETCONTROLDETAILSFLAG.VALUE));
 
@@ -1601,7 +1601,7 @@ namespace FenvoBex.Multimedia
 						// pointer by i lands on item i. For example, item 3 starts 3 × 4 = 12
 						// bytes into pBools. If that struct ever gains a field, this stride and
 						// the buffer size above must change together.
-						uint* pBool = (uint*)((int*)((int*)pBools + i));
+						uint* pBool = (uint*)pBools + i;
 						if (*pBool != 0)
 						{
 							ctrl = List[i];
@@ -1652,7 +1652,7 @@ namespace FenvoBex.Multimedia
 				// Reading the current state first checks that the cached control ID and item count
 				// are still accepted before anything is written. pmxcd is then passed unchanged to
 				// mixerSetControlDetails, pointing at the same pBools buffer.
-				MMErrors err_num = (MMErrors)(m_last_error_code = (MMErrors)mixerGetControlDetails(
+				MMErrors err_num = (m_last_error_code = (MMErrors)mixerGetControlDetails(
 					m_hMixer, ref pmxcd,
 					(uint)MIXER_OBJECTFLAG.HANDLE | (uint)MIXER_GETCONTROLDETAILSFLAG.VALUE));
 
@@ -1671,12 +1671,12 @@ namespace FenvoBex.Multimedia
 						// every other entry is 0. For example, with 4 items and m_dwIndex = 2 the
 						// buffer becomes 0, 0, 1, 0. Every entry is overwritten, so the values
 						// read just before do not affect what is set.
-						uint* pBool = (uint*)((int*)((int*)pBools + i));
+						uint* pBool = (uint*)pBools + i;
 						*pBool = (uint)((i == m_dwIndex) ? 1 : 0);
 					}
 				}
 
-				err_num = (MMErrors)(m_last_error_code = (MMErrors)mixerSetControlDetails(
+				err_num = (m_last_error_code = (MMErrors)mixerSetControlDetails(
 					m_hMixer, ref pmxcd,
 					(uint)MIXER_OBJECTFLAG.HANDLE | (uint)MIXER_SETCONTROLDETAILSFLAG.VALUE));
 
@@ -1729,7 +1729,7 @@ namespace FenvoBex.Multimedia
 				// Reading the current state first checks that the cached control ID and item count
 				// are still accepted before anything is written. The same pmxcd and buffer are
 				// reused for the set call.
-				MMErrors err_num = (MMErrors)(m_last_error_code = (MMErrors)mixerGetControlDetails(
+				MMErrors err_num = (m_last_error_code = (MMErrors)mixerGetControlDetails(
 					m_hMixer, ref pmxcd,
 					(uint)MIXER_OBJECTFLAG.HANDLE | (uint)MIXER_GETCONTROLDETAILSFLAG.VALUE));
 
@@ -1748,12 +1748,12 @@ namespace FenvoBex.Multimedia
 						// index is the item's position in the MUX array as numbered by
 						// GetControlList. A null ctrl throws here, the catch swallows it, and the
 						// method returns false.
-						uint* pBool = (uint*)((int*)((int*)pBools + i));
+						uint* pBool = (uint*)pBools + i;
 						*pBool = (uint)((i == ctrl.index) ? 1 : 0);
 					}
 				}
 
-				err_num = (MMErrors)(m_last_error_code = (MMErrors)mixerSetControlDetails(
+				err_num = (m_last_error_code = (MMErrors)mixerSetControlDetails(
 					m_hMixer, ref pmxcd,
 					(uint)MIXER_OBJECTFLAG.HANDLE | (uint)MIXER_SETCONTROLDETAILSFLAG.VALUE));
 

@@ -187,7 +187,7 @@ namespace FenvoBex.Security
 					throw new Exception("OpenProcessToken");
 				}
 				
-				long			luid	= (int)0;
+				long			luid	= 0;
 				// A null system name looks the privilege up on the local machine. An unknown
 				// privilege name fails here.
 				if (!LookupPrivilegeValue(null, access_name, ref luid)) {

@@ -82,11 +82,11 @@ namespace FenvoBex.ResourceControl.File {
             add {
                 // The accessors replace the compiler-generated ones so that handlers go into
                 // m_written, which event_Control calls.
-                m_written = (EventHandler_Written)System.Delegate.Combine(m_written, value);
+                m_written += value;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             remove {
-                m_written = (EventHandler_Written)System.Delegate.Remove(m_written, value);
+                m_written -= value;
             }
         }
 
@@ -172,9 +172,7 @@ namespace FenvoBex.ResourceControl.File {
                 }
 
                 // Log and Source are set from the given names, so a bare OpenEvent call can write.
-                System.Diagnostics.EventLog tmp = new System.Diagnostics.EventLog(event_name, ".", source_name);
-
-                this.m_log = tmp;
+                this.m_log = new System.Diagnostics.EventLog(event_name, ".", source_name);
 
                 ret = true;
             }

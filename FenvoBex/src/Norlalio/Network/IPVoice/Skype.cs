@@ -335,7 +335,7 @@ namespace Norlalio.Network.IPVoice {
 				}
 				//----------------------------------------------------------------
 				//【 送られてきたコマンドメッセージを処理 】 ------------------------------------------
-				if( m.Msg == WM_COPYDATA && (IntPtr)m.WParam == (IntPtr)skypeHandler) {
+				if( m.Msg == WM_COPYDATA && m.WParam == (IntPtr)skypeHandler) {
 					CopyDataStruct			cds				= new CopyDataStruct();
 					string					message;
 
@@ -723,7 +723,7 @@ namespace Norlalio.Network.IPVoice {
 				IntPtr		pdwResult;
 				// SMTO_BLOCK holds this thread until the client answers or m_timeout expires. A
 				// zero result means failure or timeout.
-				lres			= SendMessageTimeout( (IntPtr)skypeHandler, WM_COPYDATA, this.Handle,ref ds,(SendMessageTimeoutFlags)SendMessageTimeoutFlags.SMTO_BLOCK , (uint)m_timeout, out pdwResult);
+				lres			= SendMessageTimeout( (IntPtr)skypeHandler, WM_COPYDATA, this.Handle,ref ds,SendMessageTimeoutFlags.SMTO_BLOCK , (uint)m_timeout, out pdwResult);
 
 				if(lres == IntPtr.Zero) {
 					throw new Exception("Skypeにコマンドを送信できませんでした。( ErrorCode=" + lres.ToString() + " )");
