@@ -351,7 +351,7 @@ namespace InsideMeeting
 				checkedListBox1.Items.Clear();
 
 				//作業ディレクトリをつかって作業ディレクトリ取得
-				directory = new DirectoryControl( Application.StartupPath + "\\work" );
+				directory = new DirectoryControl( Application.StartupPath + "\\" + frmMain.WORD_WORK );
 
 				//作業ディレクトリが存在するかのチェック
 				if ( directory.Exists )
@@ -497,7 +497,7 @@ namespace InsideMeeting
 				for ( int i = 0; i < checkedListBox1.CheckedItems.Count; i++ )
 				{
 					//ワーク情報を獲得
-					di = new System.IO.DirectoryInfo( Application.StartupPath + "\\work\\" + checkedListBox1.CheckedItems[ i ].ToString() );
+					di = new System.IO.DirectoryInfo( Application.StartupPath + "\\" + frmMain.WORD_WORK + "\\" + checkedListBox1.CheckedItems[ i ].ToString() );
 
 					//作業ディレクトリ削除
 					di.Delete( true );
@@ -533,7 +533,7 @@ namespace InsideMeeting
 				for ( int i = 0; i < checkedListBox1.CheckedItems.Count; i++ )
 				{
 					//レンダリング済み会議結果ファイルのパスを設定
-					io = Application.StartupPath + "\\work\\" + checkedListBox1.CheckedItems[ i ].ToString() + "\\会議結果資料.tiff";
+					io = Application.StartupPath + "\\" + frmMain.WORD_WORK + "\\" + checkedListBox1.CheckedItems[ i ].ToString() + "\\会議結果資料.tiff";
 
 					//レンダリング済み会議結果ファイル情報を獲得
 					fi = new System.IO.FileInfo( io );
@@ -577,7 +577,7 @@ namespace InsideMeeting
 		private void button4_Click(object sender, System.EventArgs e)
 		{
 			// Opens the Sound and Audio Devices control panel.
-			ControlPanel.Open( "mmsys.cpl" );
+			ControlPanel.Open( ControlPanel.__NAME_SOUND );
 		}
 
 		/// <summary>
@@ -586,7 +586,7 @@ namespace InsideMeeting
 		private void button5_Click(object sender, System.EventArgs e)
 		{
 			// Opens the Display Properties control panel.
-			ControlPanel.Open( "desk.cpl" );
+			ControlPanel.Open( ControlPanel.__NAME_DISPLAY );
 		}
 
 		/// <summary>
@@ -691,7 +691,7 @@ namespace InsideMeeting
 					for ( int j = 1; true; j++ )
 					{
 						//レンダリング済み会議音声ファイルのパスを設定
-						io = string.Format( Application.StartupPath + "\\work\\" + checkedListBox1.CheckedItems[ i ].ToString() + "\\{0:d8}.wav", j );
+						io = string.Format( Application.StartupPath + "\\" + frmMain.WORD_WORK + "\\" + checkedListBox1.CheckedItems[ i ].ToString() + "\\{0:d8}.wav", j );
 
 						//レンダリング済み会議音声ファイル情報を獲得
 						fi = new System.IO.FileInfo( io );

@@ -1315,7 +1315,7 @@ namespace InsideMeeting
 			DirectoryInfo dir;
             
 			try {
-				dir = new System.IO.DirectoryInfo(System.Windows.Forms.Application.StartupPath + "\\work");
+				dir = new System.IO.DirectoryInfo(System.Windows.Forms.Application.StartupPath + "\\" + WORD_WORK);
 				if(!dir.Exists) {
 					dir.Create();
 				}
@@ -1468,7 +1468,7 @@ namespace InsideMeeting
 			try {
 				this.WriteLog(2,"ホワイトボード変更",null);
 				SetBusy(true);
-				save_info = new System.IO.FileInfo(System.Windows.Forms.Application.StartupPath + "\\ホワイトボード.tiff");
+				save_info = new System.IO.FileInfo(System.Windows.Forms.Application.StartupPath + "\\" + WORD_WHITE_BOARD);
 				save_info = save_info.CopyTo(String.Format(this.GetCurrentConferenceDir() + "{0:d4}_" + save_info.Name,this.comboBox2.Items.Count),true);
 				this.SetConferenceDocument(save_info.FullName);
 			} 
@@ -1603,7 +1603,7 @@ namespace InsideMeeting
 				// The wire format is "DRAW_PEN:" plus 12 colon-separated fields. The fifth is a
 				// fixed 0 that the receiver reads as index. Style and caps come from the fields,
 				// not from parameters.
-				command += "DRAW_PEN:";
+				command += Skype.Skype_WordDrawPen + ":";
 				command += pen_type.ToString() + ":";
 				command += pen_size.ToString() + ":";
 				command += pen_color.ToString() + ":";
@@ -1778,7 +1778,7 @@ namespace InsideMeeting
 				}
 				SetBusy(true);
 				this.WriteLog(2,"ホワイトボード作成",null);
-				save_info = new System.IO.FileInfo(System.Windows.Forms.Application.StartupPath + "\\ホワイトボード.tiff");
+				save_info = new System.IO.FileInfo(System.Windows.Forms.Application.StartupPath + "\\" + WORD_WHITE_BOARD);
 				save_info = save_info.CopyTo(String.Format(GetCurrentConferenceDir() + "{0:d4}_" + save_info.Name,comboBox2.Items.Count),true);
 				// Peers are told first. The local document is added only after the command is
 				// accepted.
@@ -1823,7 +1823,7 @@ namespace InsideMeeting
 				// Only a change by this user is sent. An index equal to m_subject_number means the
 				// change came from code.
 				if(((ComboBox)sender).SelectedIndex != this.m_subject_number) {
-					command += "SUBJECT_CHANGE:" + ((ComboBox)sender).SelectedIndex.ToString();
+					command += Skype.Skype_WordSubjectChange + ":" + ((ComboBox)sender).SelectedIndex.ToString();
 					if(SkypeSendCustomCommand(command)) {
 						if(this.comboBox2.Items.Count >= 0) {
 							// The memo is saved under the old subject number before that number is
@@ -1844,7 +1844,7 @@ namespace InsideMeeting
 					}
 					else {
 						((ComboBox)sender).SelectedIndex = this.m_subject_number;
-						command = "SUBJECT_CHANGE:" + ((ComboBox)sender).SelectedIndex.ToString();
+						command = Skype.Skype_WordSubjectChange + ":" + ((ComboBox)sender).SelectedIndex.ToString();
 						SkypeSendCustomCommand(command);
 						throw new Exception("会議資料の変更に失敗しました。");
 					}
@@ -1875,7 +1875,7 @@ namespace InsideMeeting
 				// lock the same form.
 				lock(this) {
 					if(((ComboBox)sender).SelectedIndex != this.m_page_number) {
-						command += "PAGE_CHANGE:" + ((ComboBox)sender).SelectedIndex.ToString();
+						command += Skype.Skype_WordPageChange + ":" + ((ComboBox)sender).SelectedIndex.ToString();
 						if(SkypeSendCustomCommand(command)) {
 							if(this.comboBox2.Items.Count >= 0) {
 								this.conferenceControl1.SaveMemo(String.Format(this.GetCurrentMemoDir() + "{0:d4}_{1:d4}.jpg",this.comboBox2.SelectedIndex,this.m_page_number));
@@ -2127,17 +2127,17 @@ namespace InsideMeeting
 				pen_num = System.Convert.ToInt32(((PictureBox)sender).Tag.ToString());
 				this.WriteLog(2,"ペン選択",null);
 				switch(pen_num) {
-					case 1: {
+					case (int)EnumPenType.MARKER: {
 						m_pen = EnumPenType.MARKER;
 						conferenceControl1.Cursor = ResourceManager.LoadCursor(CursorName_marker);
 						break;
 					}
-					case 2: {
+					case (int)EnumPenType.ERASER: {
 						m_pen = EnumPenType.ERASER;
 						conferenceControl1.Cursor = ResourceManager.LoadCursor(CursorName_eraser);
 						break;
 					}
-					case 3: {
+					case (int)EnumPenType.AREA_ERASE: {
 						m_pen = EnumPenType.AREA_ERASE;
 						conferenceControl1.Cursor = ResourceManager.LoadCursor(CursorName_area_erase);
 						break;			
@@ -2186,7 +2186,7 @@ namespace InsideMeeting
 							// the command split on the receiver.
 							buffer = System.Text.Encoding.UTF8.GetBytes(data);
 							data = System.Convert.ToBase64String(buffer);
-							command = "DRAW_TEXT:" + data;
+							command = Skype.Skype_WordDrawTEXT + ":" + data;
 							// The text is drawn locally only after it was sent, so a failed send
 							// leaves no text on this side.
 							if(!SkypeSendCustomCommandNoWait(command)) {
@@ -2198,27 +2198,27 @@ namespace InsideMeeting
 						}
 						return;
 					}
-					case 5: {
+					case (int)EnumPenType.LINE: {
 						this.m_pen = EnumPenType.LINE;
 						this.conferenceControl1.Cursor = ResourceManager.LoadCursor(CursorName_area_erase);
 						break;
 					}
-					case 6: {
+					case (int)EnumPenType.BOX: {
 						this.m_pen = EnumPenType.BOX;
 						this.conferenceControl1.Cursor = ResourceManager.LoadCursor(CursorName_area_erase);
 						break;
 					}
-					case 7: {
+					case (int)EnumPenType.FILL_BOX: {
 						this.m_pen = EnumPenType.FILL_BOX;
 						this.conferenceControl1.Cursor = ResourceManager.LoadCursor(CursorName_area_erase);
 						break;
 					}
-					case 8: {
+					case (int)EnumPenType.ARC: {
 						this.m_pen = EnumPenType.ARC;
 						this.conferenceControl1.Cursor = ResourceManager.LoadCursor(CursorName_area_erase);
 						break;
 					}
-					case 9: {
+					case (int)EnumPenType.FILL_ARC: {
 						this.m_pen = EnumPenType.FILL_ARC;
 						this.conferenceControl1.Cursor = ResourceManager.LoadCursor(CursorName_area_erase);
 						break;

@@ -102,7 +102,7 @@ namespace TelroRex.NetwotkControl
 				long stPos = 0;
 				// Only a 206 reply keeps existing bytes, with the first offset becoming the write
 				// position, so "bytes 1000-4999/5000" gives 1000. Any other status starts at 0.
-				if( (int)res.StatusCode == 206 ) // 部分要求に成功した場合
+				if( res.StatusCode == HttpStatusCode.PartialContent ) // 部分要求に成功した場合
 				{
 					string hContentRange = res.GetResponseHeader( "Content-Range" );
 					Match m = Regex.Match( hContentRange,@"bytes\s+(?:(?<first>\d*)-(?<last>\d*)|\*)/(?:(?<len>\d+)|\*)");

@@ -303,7 +303,7 @@ namespace Norlalio.Network.IPVoice {
 								skypeHandler = m.WParam.ToInt32();
 							}
 							//------------------------------------------------
-							if(!this.SkypeSendCommand("CREATE APPLICATION inside_meeting")) {
+							if(!this.SkypeSendCommand(Skype_CreateApplication + Skype_ApplicationName)) {
 								throw new Exception(this.m_last_error);
 							}
 							//------------------------------------------------
@@ -406,7 +406,7 @@ namespace Norlalio.Network.IPVoice {
 				SkypeDisconnectCall();
 				if(this.skypeHandler != 0) { connected = true; }
 
-				if(!SkypeSendCommand("DELETE APPLICATION inside_meeting")) {
+				if(!SkypeSendCommand(Skype_DeleteApplication + Skype_ApplicationName)) {
 					throw new Exception(m_last_error);
 				}
 				this.skypeHandler = 0;
@@ -838,7 +838,7 @@ namespace Norlalio.Network.IPVoice {
 						SetPartnerHandle(word_list[2],word_list[4]);
 						// After CONNECT, the STREAMS query fetches the stream numbers needed to
 						// address DATAGRAM and WRITE commands.
-						SkypeSendCommand("GET APPLICATION " + Skype_ApplicationName + " STREAMS");
+						SkypeSendCommand("GET APPLICATION " + Skype_ApplicationName + " " + Skype_WordSTREAMS);
 					}
 				} else if (word_list[1] == Skype_WordSKYPEVERSION) {
 					this.m_skype_version = word_list[2];
@@ -1404,7 +1404,7 @@ namespace Norlalio.Network.IPVoice {
 							mr.partner_handle	= word_list[0];
 							this.m_call_number.Add(mr);
 
-							if(!SkypeSendCommand("ALTER APPLICATION inside_meeting CONNECT " + mr.partner_handle)) {
+							if(!SkypeSendCommand(Skype_AlterApplication + Skype_ApplicationName + " " + Skype_WordCONNECT + " " + mr.partner_handle)) {
 								this.m_call_number.Remove(mr);
 								throw new Exception(this.m_last_error);
 							}
@@ -1434,7 +1434,7 @@ namespace Norlalio.Network.IPVoice {
 				//- 一斉メッセージにアンサー。ホストからの送信
 				foreach(MemberRec mr in this.m_call_number) {
 					command					= Skype_AlterApplication
-											+ Skype_ApplicationName + " DATAGRAM "
+											+ Skype_ApplicationName + " " + Skype_WordDatagram + " "
 											+ mr.partner_handle + ":"+ mr.stream_number
 											+ " " + Skype_WordConnectLIST + " " + sb.ToString();
 
