@@ -440,7 +440,7 @@ namespace InsideMeeting
 				}
 
 				//設定されているミキサー選択されているディバイスを取得する
-				selected_device = m_parent.m_ini.GetRegistry( RegistryControl.HKEY_TYPE.DEF_HKEY_LOCAL_MACHINE, "Software\\InsideMeeting", "MIXER_NAME" );
+				selected_device = m_parent.m_registry.GetRegistry( RegistryControl.HKEY_TYPE.DEF_HKEY_LOCAL_MACHINE, "Software\\InsideMeeting", "MIXER_NAME" );
 
 				//Mixerコントロールを列挙
 				controlList = m_parent.m_mixer.GetControlList();
@@ -521,7 +521,7 @@ namespace InsideMeeting
 		{
 			System.IO.FileInfo fi = null;
 			Process pr = null;
-			String io = "";
+			String path = "";
 
 			try
 			{
@@ -533,10 +533,10 @@ namespace InsideMeeting
 				for ( int i = 0; i < checkedListBox1.CheckedItems.Count; i++ )
 				{
 					//レンダリング済み会議結果ファイルのパスを設定
-					io = Application.StartupPath + "\\" + frmMain.WORD_WORK + "\\" + checkedListBox1.CheckedItems[ i ].ToString() + "\\会議結果資料.tiff";
+					path = Application.StartupPath + "\\" + frmMain.WORD_WORK + "\\" + checkedListBox1.CheckedItems[ i ].ToString() + "\\会議結果資料.tiff";
 
 					//レンダリング済み会議結果ファイル情報を獲得
-					fi = new System.IO.FileInfo( io );
+					fi = new System.IO.FileInfo( path );
 
 					//レンダリング済み会議結果ファイルが存在するか
 					if ( fi.Exists )
@@ -544,7 +544,7 @@ namespace InsideMeeting
 						pr = new Process();
 
 						//プロセス起動情報を設定
-						pr.StartInfo.FileName = io;
+						pr.StartInfo.FileName = path;
 
 						//プロセスを起動
 						pr.Start();
@@ -615,7 +615,7 @@ namespace InsideMeeting
 			try
 			{
 				//ミキサーコントロールデバイス名をレジストリエディタに登録
-				m_parent.m_ini.SetRegistry( RegistryControl.HKEY_TYPE.DEF_HKEY_LOCAL_MACHINE, "Software\\InsideMeeting", "MIXER_NAME", (String)comboBox3.SelectedItem );
+				m_parent.m_registry.SetRegistry( RegistryControl.HKEY_TYPE.DEF_HKEY_LOCAL_MACHINE, "Software\\InsideMeeting", "MIXER_NAME", (String)comboBox3.SelectedItem );
 
 				//Mixerコントロールを列挙
 				controlList = m_parent.m_mixer.GetControlList();
@@ -674,7 +674,7 @@ namespace InsideMeeting
 		{
 			System.IO.FileInfo fi = null;
 			Process pr = null;
-			string io = "";
+			string path = "";
 
 			try
 			{
@@ -685,16 +685,16 @@ namespace InsideMeeting
 				{
 					// Recordings are numbered from 00000001.wav with eight zero-padded digits; the
 					// first missing number ends the sequence, so a gap hides every later file.
-					io = "";
+					path = "";
 
 					//会議音声の連番の数だけループ
 					for ( int j = 1; true; j++ )
 					{
 						//レンダリング済み会議音声ファイルのパスを設定
-						io = string.Format( Application.StartupPath + "\\" + frmMain.WORD_WORK + "\\" + checkedListBox1.CheckedItems[ i ].ToString() + "\\{0:d8}.wav", j );
+						path = string.Format( Application.StartupPath + "\\" + frmMain.WORD_WORK + "\\" + checkedListBox1.CheckedItems[ i ].ToString() + "\\{0:d8}.wav", j );
 
 						//レンダリング済み会議音声ファイル情報を獲得
-						fi = new System.IO.FileInfo( io );
+						fi = new System.IO.FileInfo( path );
 
 						//レンダリング済み会議音声ファイルが存在しない場合
 						if ( !fi.Exists )
@@ -706,7 +706,7 @@ namespace InsideMeeting
 							pr = new Process();
 
 							//プロセス起動情報を設定してプロセスを起動
-							pr.StartInfo.FileName = io;
+							pr.StartInfo.FileName = path;
 							pr.Start();
 							// Each recording plays to completion before the next numbered file
 							// starts, and the form stays disabled for the whole sequence.

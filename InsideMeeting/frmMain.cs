@@ -152,7 +152,7 @@ namespace InsideMeeting
 		/// <summary>環境設定をしたかどうか</summary>
 		public bool m_update = false;
 		/// <summary>レジストリ</summary>
-		public FenvoBex.ResourceControl.Env.RegistryControl m_ini = null;
+		public FenvoBex.ResourceControl.Env.RegistryControl m_registry = null;
 		/// <summary>テキスト編集</summary>
 		public TextInput m_text_input = null;
 		/// <summary>サウンドクラス</summary>
@@ -246,8 +246,8 @@ namespace InsideMeeting
 			bool flag = false;
 			ControlList[] list = null;
 
-			this.m_ini = new FenvoBex.ResourceControl.Env.RegistryControl();
-			mixer_name = this.m_ini.GetRegistry(FenvoBex.ResourceControl.Env.RegistryControl.HKEY_TYPE.DEF_HKEY_LOCAL_MACHINE,"Software\\InsideMeeting","MIXER_NAME");
+			this.m_registry = new FenvoBex.ResourceControl.Env.RegistryControl();
+			mixer_name = this.m_registry.GetRegistry(FenvoBex.ResourceControl.Env.RegistryControl.HKEY_TYPE.DEF_HKEY_LOCAL_MACHINE,"Software\\InsideMeeting","MIXER_NAME");
 			// A missing or empty registry value falls back to the prefix "M".
 			if(mixer_name == null) {
 				mixer_name = "M";
@@ -261,7 +261,7 @@ namespace InsideMeeting
 			foreach(ControlList control in list) {
 				if(control.name.StartsWith(mixer_name)) {
 					this.m_mixer_control = control;
-					this.m_ini.SetRegistry(FenvoBex.ResourceControl.Env.RegistryControl.HKEY_TYPE.DEF_HKEY_LOCAL_MACHINE,"Software\\InsideMeeting","MIXER_NAME",this.m_mixer_control.name);
+					this.m_registry.SetRegistry(FenvoBex.ResourceControl.Env.RegistryControl.HKEY_TYPE.DEF_HKEY_LOCAL_MACHINE,"Software\\InsideMeeting","MIXER_NAME",this.m_mixer_control.name);
 					flag = true;
 					break;
 				}
@@ -269,7 +269,7 @@ namespace InsideMeeting
 			if(!flag) {
 				// Without a match the first control is used. An empty list throws here.
 				this.m_mixer_control = list[0];
-				this.m_ini.SetRegistry(FenvoBex.ResourceControl.Env.RegistryControl.HKEY_TYPE.DEF_HKEY_LOCAL_MACHINE,"Software\\InsideMeeting","MIXER_NAME",this.m_mixer_control.name);
+				this.m_registry.SetRegistry(FenvoBex.ResourceControl.Env.RegistryControl.HKEY_TYPE.DEF_HKEY_LOCAL_MACHINE,"Software\\InsideMeeting","MIXER_NAME",this.m_mixer_control.name);
 			}
 
 			//タイトルバーにバージョン情報を追加
@@ -925,7 +925,7 @@ namespace InsideMeeting
 							break;
 						}
 						case Skype.Skype_WordDrawPen: {
-							// The field order must match PenPacketSerder: type, size, ARGB colour,
+							// The field order must match PenPacketSender: type, size, ARGB colour,
 							// blend, index (sent as 0), start x, start y, stop x, stop y, style,
 							// start cap, end cap. A shorter packet throws and is only logged by
 							// the catch below.
@@ -1311,7 +1311,7 @@ namespace InsideMeeting
 			return false;
 		}
 		/// <summary>作業フォルダの作成</summary>
-		private void SetupDirectorys() {
+		private void SetupDirectories() {
 			DirectoryInfo dir;
             
 			try {
@@ -1432,9 +1432,9 @@ namespace InsideMeeting
 							int start_y,
 							int stop_x,
 							int stop_y,
-							int m_pen_style,
-							int m_start_cap,
-							int m_end_cap) {
+							int pen_style,
+							int start_cap,
+							int end_cap) {
 			try {
 				switch(pen_type) {
 					case (int)EnumPenType.PEN:
@@ -1447,7 +1447,7 @@ namespace InsideMeeting
 					case (int)EnumPenType.FILL_BOX:
 					case (int)EnumPenType.ARC:
 					case (int)EnumPenType.FILL_ARC: {
-						conferenceControl1.DrawConferencePen((EnumPenType)pen_type,pen_size,System.Drawing.Color.FromArgb(pen_color),blend_value,new System.Drawing.Point(start_x,start_y),new System.Drawing.Point(stop_x,stop_y),null,null,m_pen_style,m_start_cap,m_end_cap);
+						conferenceControl1.DrawConferencePen((EnumPenType)pen_type,pen_size,System.Drawing.Color.FromArgb(pen_color),blend_value,new System.Drawing.Point(start_x,start_y),new System.Drawing.Point(stop_x,stop_y),null,null,pen_style,start_cap,end_cap);
 						break;
 					}
 				}
@@ -1551,9 +1551,9 @@ namespace InsideMeeting
 				if(mode) {
 					this.WriteLog(2,"会議モード変更　ON",null);
 					// This timestamp names the work folder, so it must be set before
-					// SetupDirectorys.
+					// SetupDirectories.
 					this.m_conference_date = DateTime.Now;
-					this.SetupDirectorys();
+					this.SetupDirectories();
 					m_sound_record_count = 0;
 					this.white_board.Enabled = true;
 					this.file_button.Enabled = true;
@@ -1596,7 +1596,7 @@ namespace InsideMeeting
 		}
 
 		/// <summary>カスタムコマンド:ドローイング要求を送信する</summary>
-		private void PenPacketSerder(int pen_type, int pen_size, int pen_color, int blend_value, int start_x, int start_y, int stop_x, int stop_y) {
+		private void PenPacketSender(int pen_type, int pen_size, int pen_color, int blend_value, int start_x, int start_y, int stop_x, int stop_y) {
 			string command = "";
 
 			try {
@@ -1957,7 +1957,7 @@ namespace InsideMeeting
 						// the original press point to the release point.
 						this.conferenceControl1.DrawConferencePen(EnumPenType.CLEAR_AREA_ERASE,1,this.m_color,100,original_start_point,start_point,null,null,m_pen_style,m_start_cap,m_end_cap); 
 						this.conferenceControl1.DrawConferencePen(EnumPenType.AREA_ERASE,1,this.m_color,100,original_start_point,stop_point,null,null,m_pen_style,m_start_cap,m_end_cap); 
-						this.PenPacketSerder((int)this.m_pen,m_size,m_color.ToArgb(),50,original_start_point.X,original_start_point.Y,stop_point.X,stop_point.Y);
+						this.PenPacketSender((int)this.m_pen,m_size,m_color.ToArgb(),50,original_start_point.X,original_start_point.Y,stop_point.X,stop_point.Y);
 						break;
 					}
 					case EnumPenType.BOX: {
@@ -1965,25 +1965,25 @@ namespace InsideMeeting
 						// preview.
 						this.conferenceControl1.DrawConferencePen(EnumPenType.CLEAR_BOX,m_size * 2,this.m_color,100,original_start_point,start_point,null,null,m_pen_style,0,0);
 						this.conferenceControl1.DrawConferencePen(EnumPenType.BOX,m_size,this.m_color,255,original_start_point,stop_point,null,null,m_pen_style,0,0);
-						this.PenPacketSerder((int)this.m_pen,m_size,m_color.ToArgb(),255,original_start_point.X,original_start_point.Y,stop_point.X,stop_point.Y);
+						this.PenPacketSender((int)this.m_pen,m_size,m_color.ToArgb(),255,original_start_point.X,original_start_point.Y,stop_point.X,stop_point.Y);
 						break;
 					}
 					case EnumPenType.ARC: {
 						this.conferenceControl1.DrawConferencePen(EnumPenType.CLEAR_ARC,m_size * 2,this.m_color,100,original_start_point,start_point,null,null,m_pen_style,0,0); 
 						this.conferenceControl1.DrawConferencePen(EnumPenType.ARC,m_size,this.m_color,255,original_start_point,stop_point,null,null,m_pen_style,0,0); 
-						this.PenPacketSerder((int)this.m_pen,m_size,m_color.ToArgb(),255,original_start_point.X,original_start_point.Y,stop_point.X,stop_point.Y);
+						this.PenPacketSender((int)this.m_pen,m_size,m_color.ToArgb(),255,original_start_point.X,original_start_point.Y,stop_point.X,stop_point.Y);
 						break;
 					}
 					case EnumPenType.FILL_BOX: {
 						this.conferenceControl1.DrawConferencePen(EnumPenType.CLEAR_BOX,m_size * 2,this.m_color,100,original_start_point,start_point,null,null,m_pen_style,1,1);
 						this.conferenceControl1.DrawConferencePen(EnumPenType.FILL_BOX,m_size,this.m_color,255,original_start_point,stop_point,null,null,m_pen_style,1,1);
-						this.PenPacketSerder((int)this.m_pen,m_size,m_color.ToArgb(),255,original_start_point.X,original_start_point.Y,stop_point.X,stop_point.Y);
+						this.PenPacketSender((int)this.m_pen,m_size,m_color.ToArgb(),255,original_start_point.X,original_start_point.Y,stop_point.X,stop_point.Y);
 						break;
 					}
 					case EnumPenType.FILL_ARC: {
 						this.conferenceControl1.DrawConferencePen(EnumPenType.CLEAR_ARC,m_size * 2,this.m_color,100,original_start_point,start_point,null,null,m_pen_style,1,1);
 						this.conferenceControl1.DrawConferencePen(EnumPenType.FILL_ARC,m_size,this.m_color,255,original_start_point,stop_point,null,null,m_pen_style,1,1);
-						this.PenPacketSerder((int)this.m_pen,m_size,m_color.ToArgb(),255,original_start_point.X,original_start_point.Y,stop_point.X,stop_point.Y);
+						this.PenPacketSender((int)this.m_pen,m_size,m_color.ToArgb(),255,original_start_point.X,original_start_point.Y,stop_point.X,stop_point.Y);
 						break;
 					}
 					case EnumPenType.LINE: {
@@ -1991,24 +1991,24 @@ namespace InsideMeeting
 						// The finished line is stored and sent as a PEN segment from the press
 						// point to the release point.
 						this.conferenceControl1.DrawConferencePen(EnumPenType.PEN,m_size,this.m_color,255,original_start_point,stop_point,null,null,m_pen_style,m_start_cap,m_end_cap);
-						this.PenPacketSerder((int)EnumPenType.PEN,m_size,m_color.ToArgb(),255,original_start_point.X,original_start_point.Y,stop_point.X,stop_point.Y);
+						this.PenPacketSender((int)EnumPenType.PEN,m_size,m_color.ToArgb(),255,original_start_point.X,original_start_point.Y,stop_point.X,stop_point.Y);
 						break;
 					}
 					case EnumPenType.PEN: {
 						// Freehand strokes are drawn and sent one segment at a time, so a release
 						// only adds the last segment.
 						this.conferenceControl1.DrawConferencePen(EnumPenType.PEN,m_size,this.m_color,50,start_point,stop_point,null,null,m_pen_style,m_start_cap,m_end_cap);
-						this.PenPacketSerder((int)this.m_pen,m_size,this.m_color.ToArgb(),50,start_point.X,start_point.Y,stop_point.X,stop_point.Y);
+						this.PenPacketSender((int)this.m_pen,m_size,this.m_color.ToArgb(),50,start_point.X,start_point.Y,stop_point.X,stop_point.Y);
 						break;
 					}
 					case EnumPenType.ERASER: {
 						this.conferenceControl1.DrawConferencePen(EnumPenType.ERASER,m_size,this.m_color,50,start_point,stop_point,null,null,m_pen_style,m_start_cap,m_end_cap);
-						this.PenPacketSerder((int)this.m_pen,m_size,this.m_color.ToArgb(),50,start_point.X,start_point.Y,stop_point.X,stop_point.Y);
+						this.PenPacketSender((int)this.m_pen,m_size,this.m_color.ToArgb(),50,start_point.X,start_point.Y,stop_point.X,stop_point.Y);
 						break;
 					}
 					case EnumPenType.MARKER: {
 						this.conferenceControl1.DrawConferencePen(EnumPenType.MARKER,m_size,this.m_color,50,start_point,stop_point,null,path,m_pen_style,m_start_cap,m_end_cap);
-						this.PenPacketSerder((int)this.m_pen,m_size,this.m_color.ToArgb(),50,start_point.X,start_point.Y,stop_point.X,stop_point.Y);
+						this.PenPacketSender((int)this.m_pen,m_size,this.m_color.ToArgb(),50,start_point.X,start_point.Y,stop_point.X,stop_point.Y);
 						break;
 					}
 				}
@@ -2057,7 +2057,7 @@ namespace InsideMeeting
 				}
 				case EnumPenType.MARKER: {
 					this.conferenceControl1.DrawConferencePen(EnumPenType.TEMP_MARKER,m_size,this.m_color,50,start_point,stop_point,null,path,m_pen_style,m_start_cap,m_end_cap);
-					this.PenPacketSerder((int)this.m_pen,m_size,this.m_color.ToArgb(),50,start_point.X,start_point.Y,stop_point.X,stop_point.Y);
+					this.PenPacketSender((int)this.m_pen,m_size,this.m_color.ToArgb(),50,start_point.X,start_point.Y,stop_point.X,stop_point.Y);
 					break;
 				}
 			}
@@ -2099,17 +2099,17 @@ namespace InsideMeeting
 				}
 				case EnumPenType.PEN: {
 					this.conferenceControl1.DrawConferencePen(EnumPenType.PEN,m_size,this.m_color,50,start_point,stop_point,null,null,m_pen_style,m_start_cap,m_end_cap);
-					this.PenPacketSerder((int)this.m_pen,m_size,this.m_color.ToArgb(),50,start_point.X,start_point.Y,stop_point.X,stop_point.Y);
+					this.PenPacketSender((int)this.m_pen,m_size,this.m_color.ToArgb(),50,start_point.X,start_point.Y,stop_point.X,stop_point.Y);
 					break;
 				}
 				case EnumPenType.ERASER: {
 					this.conferenceControl1.DrawConferencePen(EnumPenType.ERASER,m_size,this.m_color,50,start_point,stop_point,null,null,m_pen_style,m_start_cap,m_end_cap);
-					this.PenPacketSerder((int)this.m_pen,m_size,this.m_color.ToArgb(),50,start_point.X,start_point.Y,stop_point.X,stop_point.Y);
+					this.PenPacketSender((int)this.m_pen,m_size,this.m_color.ToArgb(),50,start_point.X,start_point.Y,stop_point.X,stop_point.Y);
 					break;
 				}
 				case EnumPenType.MARKER: {
 					this.conferenceControl1.DrawConferencePen(EnumPenType.TEMP_MARKER,m_size,this.m_color,50,start_point,stop_point,null,path,m_pen_style,m_start_cap,m_end_cap);
-					this.PenPacketSerder((int)EnumPenType.TEMP_MARKER,m_size,m_color.ToArgb(),50,start_point.X,start_point.Y,stop_point.X,stop_point.Y);
+					this.PenPacketSender((int)EnumPenType.TEMP_MARKER,m_size,m_color.ToArgb(),50,start_point.X,start_point.Y,stop_point.X,stop_point.Y);
 					break;
 				}
 			}
@@ -2453,19 +2453,19 @@ namespace InsideMeeting
 			string text = "";
 			System.Drawing.Font font = null;
 			System.Drawing.SolidBrush brush = null;
-			string[] communes = null;
+			string[] fields = null;
 
 			try {
 				// Fields by position: 0 font family, 1 size, 2 FontStyle value, 3 and 4 position,
 				// 5 ARGB colour, 6 text (the rest, ':' included). Any parse failure drops the packet silently.
 				buffer = System.Convert.FromBase64String(data);
 				text = System.Text.Encoding.UTF8.GetString(buffer);
-				communes = text.Split(new char[] {':'},7);
-				brush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(System.Convert.ToInt32(communes[5])));
-				font = new System.Drawing.Font(communes[0],(float)System.Convert.ToDouble(communes[1]),(System.Drawing.FontStyle)System.Convert.ToInt32(communes[2]));
+				fields = text.Split(new char[] {':'},7);
+				brush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(System.Convert.ToInt32(fields[5])));
+				font = new System.Drawing.Font(fields[0],(float)System.Convert.ToDouble(fields[1]),(System.Drawing.FontStyle)System.Convert.ToInt32(fields[2]));
 				System.Drawing.StringFormat format = System.Drawing.StringFormat.GenericTypographic;
 				format.FormatFlags |= System.Drawing.StringFormatFlags.NoClip;
-				conferenceControl1.DrawConferenceText(font,brush,communes[6],System.Convert.ToInt32(communes[3]),System.Convert.ToInt32(communes[4]),format);		
+				conferenceControl1.DrawConferenceText(font,brush,fields[6],System.Convert.ToInt32(fields[3]),System.Convert.ToInt32(fields[4]),format);		
 				font.Dispose();
 				brush.Dispose();
 			}
@@ -2533,18 +2533,18 @@ namespace InsideMeeting
 					// "{i:d4}_{j:d4}.jpg" memo is drawn over it when present.
 					for(j = 0;j <conf_manager.PageCount;j++) {
 						System.Drawing.Image image;
-						System.Drawing.Bitmap mate = null;
+						System.Drawing.Bitmap memo = null;
 						image_name = String.Format(this.GetCurrentMemoDir() + "{0:d4}_{1:d4}.jpg",i,j);
-						System.IO.FileInfo mate_file = new System.IO.FileInfo(image_name);
-						if(mate_file.Exists) {
-							mate = new System.Drawing.Bitmap(image_name);
+						System.IO.FileInfo memo_file = new System.IO.FileInfo(image_name);
+						if(memo_file.Exists) {
+							memo = new System.Drawing.Bitmap(image_name);
 						}
 						image = conf_manager.GetSpecificPage(j);
 						System.Drawing.Bitmap generate_image = new System.Drawing.Bitmap(image.Width,image.Height,System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 						graph = System.Drawing.Graphics.FromImage(generate_image);
 						graph.DrawImage(image,0,0);
-						if(mate_file.Exists) {
-							graph.DrawImage(mate,0,0);
+						if(memo_file.Exists) {
+							graph.DrawImage(memo,0,0);
 						}
 						graph.Dispose();
 						// The very first page opens the LZW TIFF, and every later page is appended
@@ -2559,8 +2559,8 @@ namespace InsideMeeting
 						// memo (which keeps its file open) are released here.
 						generate_image.Dispose();
 						image.Dispose();
-						if(mate != null) {
-							mate.Dispose();
+						if(memo != null) {
+							memo.Dispose();
 						}
 					}
 					conf_manager.Dispose();

@@ -424,7 +424,7 @@ namespace FenvoBex.DirectX
             char[] data = { 'd', 'a', 't', 'a' };
 
             // 기본 상수
-            short shPad = 1;        // 일반적으로 1
+            short formatTag = 1;        // 일반적으로 1
             // The fmt chunk body of PCM is 16 bytes: tag, channels, rate, byte rate, block align
             // and bits.
             int nFormatChunkLength = 0x10;  // 일반적으로 0x10,16바이트
@@ -438,7 +438,7 @@ namespace FenvoBex.DirectX
             Writer.Write(fmt);
             Writer.Write(nFormatChunkLength);
             // Format tag 1 marks the samples as PCM.
-            Writer.Write(shPad);
+            Writer.Write(formatTag);
             Writer.Write(InputFormat.Channels);
             Writer.Write(InputFormat.SamplesPerSecond);
             Writer.Write(InputFormat.AverageBytesPerSecond);

@@ -91,7 +91,7 @@ namespace FenvoBex.ResourceControl
 			{
 				int i = 0, j;
 				char c;
-				bool bMr=false;
+				bool quoted=false;
 				ArrayList arrRet;
 
 				if(str==null)throw new Exception("エラー：パラメタが指定されていません。");
@@ -104,20 +104,20 @@ namespace FenvoBex.ResourceControl
 				for (; i <= j; i++)
 				{
 					c = (i < j) ? str[i] : tag;	// the end of the text closes the last field
-					if(!bMr && c == tag)		// コンマだったら、直前までの文字列で配列に登録
+					if(!quoted && c == tag)		// コンマだったら、直前までの文字列で配列に登録
 					{
-						string strttt = str.Substring(k, i - k);
-						if(strttt.StartsWith("\"") && strttt.EndsWith("\""))
+						string field = str.Substring(k, i - k);
+						if(field.StartsWith("\"") && field.EndsWith("\""))
 						{
-							strttt = strttt.Substring(1, strttt.Length-2);
+							field = field.Substring(1, field.Length-2);
 						}
-						arrRet.Add(strttt);
+						arrRet.Add(field);
 						// 開始位置の修正
 						k = i + 1;
 					}
 					else if(c == '"')
 					{
-						bMr = !bMr;
+						quoted = !quoted;
 					}
 				}
 				strRet = (string[]) arrRet.ToArray(typeof(string));
@@ -140,21 +140,21 @@ namespace FenvoBex.ResourceControl
 		static public string CutExtention(string file)
 		{
 			string retExt = "";
-			string[] strTempk = null;
+			string[] parts = null;
 			int i;
 
 			try
 			{
 				// Drops only the last dot-separated part: "a.b.c" gives "a.b", and a name without
 				// a dot comes back whole.
-				strTempk = file.Split('.');
-				retExt += strTempk[0];
+				parts = file.Split('.');
+				retExt += parts[0];
 				// Starting at 2 and appending part i-1 copies every part except the final one.
 				i = 2;
 
-				for (; i < strTempk.Length; i++)
+				for (; i < parts.Length; i++)
 				{
-					retExt += "." + strTempk[i - 1];
+					retExt += "." + parts[i - 1];
 				}
 			}
 			catch
@@ -171,19 +171,19 @@ namespace FenvoBex.ResourceControl
 		public string CutExtention()
 		{
 			string retExt = "";
-			string[] strTempk = null;
+			string[] parts = null;
 			int i;
 
 			try
 			{
 				// Same rule as the static overload, applied to the name given to the constructor.
-				strTempk = m_string.Split('.');
-				retExt += strTempk[0];
+				parts = m_string.Split('.');
+				retExt += parts[0];
 				i = 2;
 
-				for (; i < strTempk.Length; i++)
+				for (; i < parts.Length; i++)
 				{
-					retExt += "." + strTempk[i - 1];
+					retExt += "." + parts[i - 1];
 				}
 			}
 			catch(Exception e)

@@ -159,13 +159,13 @@ namespace TelroRex.GraphicsControl
             ImageCodecInfo myImageCodecInfo = GetEncoderInfo("image/jpeg");
 
             // 保存する
-            string mine = myImageCodecInfo.FilenameExtension.Split(';')[0];
+            string extension = myImageCodecInfo.FilenameExtension.Split(';')[0];
             // FilenameExtension is a semicolon list of patterns. The first pattern is taken and
             // reduced to a lowercase extension such as ".jpg", so "photo.bmp" is written as
             // "photo.jpg".
-            mine = Path.GetExtension( mine ).ToLower();
+            extension = Path.GetExtension( extension ).ToLower();
 			// リネーム
-			string new_name = Path.ChangeExtension( fileName, mine );
+			string new_name = Path.ChangeExtension( fileName, extension );
             // 保存
             image.Save( new_name, myImageCodecInfo, encParams );
             image.Dispose();
@@ -174,15 +174,15 @@ namespace TelroRex.GraphicsControl
         /// <summary>
         /// 指定されたMimeTypeのImageCodecInfoを探し返す
         /// </summary>
-        private static ImageCodecInfo GetEncoderInfo(string mineType)
+        private static ImageCodecInfo GetEncoderInfo(string mimeType)
         {
             // standard
             ImageCodecInfo[] encoders = ImageCodecInfo.GetImageEncoders();
-            //find mine
+            //find mimeType
             foreach ( ImageCodecInfo enc in encoders )
             {
                 // The MIME type must match exactly, and the first matching encoder is returned.
-                if ( enc.MimeType == mineType )
+                if ( enc.MimeType == mimeType )
                 {
                     return enc;
                 }

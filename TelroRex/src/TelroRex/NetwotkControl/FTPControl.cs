@@ -150,7 +150,7 @@ namespace TelroRex.NetwotkControl
 			try
 			{
 				ASCIIEncoding encoder = new ASCIIEncoding();
-				Byte[]	Recipient = encoder.GetBytes(request);
+				Byte[]	requestBytes = encoder.GetBytes(request);
 				// Only the first resolved address is tried.
 				IPAddress ip = Dns.Resolve(server).AddressList[0];
 				IPEndPoint endPoint = new IPEndPoint( ip, port );
@@ -162,7 +162,7 @@ namespace TelroRex.NetwotkControl
 					return( null );
             
 				// ASCII encoding replaces characters outside that range.
-				socket.Send( Recipient, Recipient.Length,0);
+				socket.Send( requestBytes, requestBytes.Length,0);
 
 				mem = new MemoryStream();
 				while( true )

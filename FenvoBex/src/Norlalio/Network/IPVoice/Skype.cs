@@ -170,7 +170,7 @@ namespace Norlalio.Network.IPVoice {
 		private					int				WM_SKYPECONTROLAPIDISCOVER = 0;
 		private					int				WM_SKYPECONTROLAPIATTACH= 0;
 
-		public					ArrayList		m_call_number			= null;
+		public					ArrayList		m_member_list			= null;
 
 		public					int				m_packet_size			= 20 * 1024;
 		private FileInfo FileInfoObject = null;
@@ -227,7 +227,7 @@ namespace Norlalio.Network.IPVoice {
 		public Skype() {
 			WM_SKYPECONTROLAPIDISCOVER	= RegisterWindowMessageA(skypeControlAPIDiscover);
 			WM_SKYPECONTROLAPIATTACH	= RegisterWindowMessageA(skypeControlAPIAttach);
-			m_call_number	= new ArrayList();
+			m_member_list	= new ArrayList();
 		}
 
 		protected override void Dispose(bool disposing) {
@@ -236,7 +236,7 @@ namespace Norlalio.Network.IPVoice {
 					FileStreamObject.Close();
 					FileStreamObject = null;
 				}
-				m_call_number.Clear();
+				m_member_list.Clear();
 			} catch {
 			}
 			base.Dispose(disposing);
@@ -366,18 +366,18 @@ namespace Norlalio.Network.IPVoice {
 
 		#region Public Function
 		public bool Connect() {
-			string					skype_FO		= string.Empty;
+			string					discover_data		= string.Empty;
 			int						iReturn			= 0;
 			bool					send_OK			= false;
 			try {
 				this.ClearLastError();
 				skypeHandler = 0;
 
-				IntPtr lpbuf = Marshal.StringToHGlobalAnsi( skype_FO );
+				IntPtr lpbuf = Marshal.StringToHGlobalAnsi( discover_data );
 				COPYDATASTRUCT	cds				= new COPYDATASTRUCT();
 
 				cds.dwData				= IntPtr.Zero;
-				cds.cbData				= skype_FO.Length;
+				cds.cbData				= discover_data.Length;
 				cds.lpData				= lpbuf;
 
 				// Broadcasts DISCOVER with this window's handle. The client answers later with an
@@ -455,7 +455,7 @@ namespace Norlalio.Network.IPVoice {
 				if(command.Length > this.GetPacketSize()) {
 					throw new Exception("SkypeSendCustomCommand():コマンドサイズエラー:MaxSize=" + this.GetPacketSize());
 				}
-				foreach(MemberRec mr in this.m_call_number) {
+				foreach(MemberRec mr in this.m_member_list) {
 					mr.status				= 0;
 					s						= Skype_AlterApplication + Skype_ApplicationName + " "
 											+ Skype_WordDatagram + " "
@@ -480,7 +480,7 @@ namespace Norlalio.Network.IPVoice {
 						throw new Exception("SkypeSendCustomCommand():タイムアウト");
 					}
 					check			= true;
-					foreach(MemberRec mr in this.m_call_number) {
+					foreach(MemberRec mr in this.m_member_list) {
 						if(mr.status == 0) {
 							check	= false;
 						} else if(mr.status == -1) {
@@ -506,7 +506,7 @@ namespace Norlalio.Network.IPVoice {
 				if(command.Length > this.GetPacketSize()) {
 					throw new Exception("コマンドサイズエラー:MaxSize=" + this.GetPacketSize());
 				}
-				foreach(MemberRec mr in this.m_call_number) {
+				foreach(MemberRec mr in this.m_member_list) {
 					// Status is reset only to stay consistent with the waiting variant. Nothing
 					// here waits for a reply.
 					mr.status				= 0;
@@ -535,7 +535,7 @@ namespace Norlalio.Network.IPVoice {
 			string						s				= "";
 
 			try {
-				foreach(MemberRec mr in this.m_call_number) {
+				foreach(MemberRec mr in this.m_member_list) {
 					s		= Skype_AlterApplication
 							+ Skype_ApplicationName + " " + Skype_WordDatagram + " "
 							+ mr.partner_handle + ":"
@@ -560,7 +560,7 @@ namespace Norlalio.Network.IPVoice {
 			System.IO.FileStream		fs					= null;
 
 			string						command				= "";
-			long						readline			= 0;
+			long						read_size			= 0;
 			bool						check				= false;
 			int							start_time			= 0;
 			byte[]						buffer_data			= null;
@@ -577,7 +577,7 @@ namespace Norlalio.Network.IPVoice {
 					// Phase 1 sends TRANSFER-START with the base64 UTF-8 file name, which is only
 					// the name and no path. It then waits for every member to ACK, or for a NACK,
 					// which aborts.
-					foreach(MemberRec mr in this.m_call_number) {
+					foreach(MemberRec mr in this.m_member_list) {
 						mr.status				= 0;
 						buffer_data				= System.Text.Encoding.UTF8.GetBytes(fi.Name);
 						base64					= Convert.ToBase64String(buffer_data);
@@ -602,7 +602,7 @@ namespace Norlalio.Network.IPVoice {
 							throw new Exception("SkypeSendFile():タイムアウト");
 						}
 						check				= true;
-						foreach(MemberRec mr in this.m_call_number) {
+						foreach(MemberRec mr in this.m_member_list) {
 							if(mr.status == 0) {
 								check		= false;
 							} else if(mr.status == -1) {
@@ -617,18 +617,18 @@ namespace Norlalio.Network.IPVoice {
 					retry					= check;
 					#region 送信
 					while(retry) {
-						readline				= fs.Read(buffer_data, 0, this.GetPacketSize());
+						read_size				= fs.Read(buffer_data, 0, this.GetPacketSize());
 						// A short read marks the last chunk. A file whose size is an exact
 						// multiple of the packet size needs one more read, which returns 0 and
 						// breaks out.
-						if(readline < this.GetPacketSize()) retry = false;
-						if(readline <= 0) break;
+						if(read_size < this.GetPacketSize()) retry = false;
+						if(read_size <= 0) break;
 						Application.DoEvents();
 						// Base64 grows the data by 4/3. A full 900-byte chunk becomes 1200
 						// characters.
-						base64					= Convert.ToBase64String(buffer_data, 0, (int)readline);
+						base64					= Convert.ToBase64String(buffer_data, 0, (int)read_size);
 
-						foreach(MemberRec mr in this.m_call_number) {
+						foreach(MemberRec mr in this.m_member_list) {
 							if(this.event_SendDataProgress != null) {
 								if(!event_SendDataProgress()) {
 									throw new Exception("ファイル転送コマンドの送信をキャンセルしました。");
@@ -669,7 +669,7 @@ namespace Norlalio.Network.IPVoice {
 					#region 終了
 					// END is sent without waiting. The receiver closes its file and raises
 					// StopReceiveData.
-					foreach(MemberRec mr in this.m_call_number) {
+					foreach(MemberRec mr in this.m_member_list) {
 						mr.status				= 0;
 						command					= Skype_AlterApplication + Skype_ApplicationName + " "
 												+ Skype_WordWRITE + " "
@@ -1007,7 +1007,7 @@ namespace Norlalio.Network.IPVoice {
 					// the mode: with stream words from index 4 on, more than 5 words gives 2,
 					// exactly 5 gives 1.
 					if(m_host_flag == 0) {//- 自分が一斉メッセージのホスト
-						if(m_call_number.Count > 0) {
+						if(m_member_list.Count > 0) {
 							if (split.Length > 5) {
 								m_host_flag = 2;
 								if (this.event_SystemConnecting != null) {
@@ -1132,7 +1132,7 @@ namespace Norlalio.Network.IPVoice {
 		#region OBSOLETE
 		#region OBSOLETE:Connect
 		public bool SkypeConnect() {
-			string					skype_FO			= string.Empty;
+			string					discover_data			= string.Empty;
 			int						iReturn			= 0;
 			bool					retVal			= false;
 			int						started_time	= 0;
@@ -1147,11 +1147,11 @@ namespace Norlalio.Network.IPVoice {
 				}
 				skypeHandler = 0;
 
-				IntPtr lpbuf = Marshal.StringToHGlobalAnsi( skype_FO );
+				IntPtr lpbuf = Marshal.StringToHGlobalAnsi( discover_data );
 				COPYDATASTRUCT	cds				= new COPYDATASTRUCT();
 
 				cds.dwData			= IntPtr.Zero;
-				cds.cbData			= skype_FO.Length;
+				cds.cbData			= discover_data.Length;
 				cds.lpData			= lpbuf;
 
 				iReturn = SendMessage( HWND_BROADCAST, this.WM_SKYPECONTROLAPIDISCOVER , (int)this.Handle, ref cds);
@@ -1191,7 +1191,7 @@ namespace Norlalio.Network.IPVoice {
 				if(!IsCall()) return true;
 
 				retVal			= true;
-				foreach(MemberRec mr in this.m_call_number) {
+				foreach(MemberRec mr in this.m_member_list) {
 					if(mr.call_number != string.Empty) {
 						command		= Skype_WordALTER + " " + Skype_WordCALL + " " + mr.call_number;
 						command		+= " HANGUP";
@@ -1237,15 +1237,15 @@ namespace Norlalio.Network.IPVoice {
 			MemberRec				mr				= null;
 			bool					allRemove		= true;
 			try {
-				for(i = 0; i < m_call_number.Count; i ++) {
-					mr = (MemberRec)m_call_number[i];
+				for(i = 0; i < m_member_list.Count; i ++) {
+					mr = (MemberRec)m_member_list[i];
 					if(number == mr.call_number) {
 						// The application stream to the partner is dropped before the record is
 						// removed, because the command needs the record's handle and stream.
 						if(!SkypeSendCommand(Skype_AlterApplication + Skype_ApplicationName + " " + Skype_WordDISCONNECT + " " + mr.partner_handle + ":" + mr.stream_number)) {
 							throw new Exception("APPLICATION 切断エラー:" + mr.partner_handle + ":" + mr.stream_number);
 						}
-						m_call_number.RemoveAt(i);
+						m_member_list.RemoveAt(i);
 						if(this.event_CallDisconnect != null) {
 							this.event_CallDisconnect(number);
 						}
@@ -1255,11 +1255,11 @@ namespace Norlalio.Network.IPVoice {
 				// Records added from stream or connect lists have an empty call_number. When no
 				// member with a real call is left, the whole meeting is torn down and host mode is
 				// reset.
-				if(m_call_number.Count <= 0) {
+				if(m_member_list.Count <= 0) {
 					allRemove = true;
 				} else {
 					allRemove					= true;
-					foreach(MemberRec m in this.m_call_number) {
+					foreach(MemberRec m in this.m_member_list) {
 						if(m.call_number != string.Empty) {
 							allRemove			= false;
 						}
@@ -1288,7 +1288,7 @@ namespace Norlalio.Network.IPVoice {
 			try {
 				// Duplicate call numbers are ignored, so repeated INPROGRESS or CALLS reports add
 				// a member only once.
-				foreach(MemberRec m in this.m_call_number) {
+				foreach(MemberRec m in this.m_member_list) {
 					if(number == m.call_number) {
 						add_rec		= true;
 						break;
@@ -1301,7 +1301,7 @@ namespace Norlalio.Network.IPVoice {
 
 					mr						= new MemberRec();
 					mr.call_number			= number;
-					m_call_number.Add(mr);
+					m_member_list.Add(mr);
 					if(this.event_CallConnect != null) {
 						this.event_CallConnect(number);
 					}
@@ -1317,14 +1317,14 @@ namespace Norlalio.Network.IPVoice {
 		protected void SetPartnerHandle(string number, string handle) {
 			try {
 				//- 相手が追加したつもりになっている既存のレコードを削除する。
-				foreach(MemberRec m in this.m_call_number) {
+				foreach(MemberRec m in this.m_member_list) {
 					if(handle == m.partner_handle && m.call_number == string.Empty) {
-						m_call_number.Remove(m);
+						m_member_list.Remove(m);
 						break;
 					}
 				}
 				//- PartnerHandleをセットする。
-				foreach(MemberRec m in this.m_call_number) {
+				foreach(MemberRec m in this.m_member_list) {
 					if(number == m.call_number) {
 						m.partner_handle		= handle;
 						if(!SkypeSendCommand(Skype_AlterApplication + Skype_ApplicationName + " " + Skype_WordCONNECT + " " + m.partner_handle)) {
@@ -1345,17 +1345,17 @@ namespace Norlalio.Network.IPVoice {
 			try {
 				// Only a member whose handle is already known gets the stream number. An unknown
 				// handle is added only if the list is not empty.
-				foreach(MemberRec m in this.m_call_number) {
+				foreach(MemberRec m in this.m_member_list) {
 					if(number == m.partner_handle) {
 						m.stream_number = id;
 						return;
 					}
 				}
-				if(this.m_call_number.Count > 0) {
+				if(this.m_member_list.Count > 0) {
 					mr							= new MemberRec();
 					mr.partner_handle			= number;
 					mr.stream_number			= id;
-					this.m_call_number.Add(mr);
+					this.m_member_list.Add(mr);
 				}
             } catch(Exception e) {
 				this.m_last_error = e.Message;
@@ -1371,7 +1371,7 @@ namespace Norlalio.Network.IPVoice {
 			MemberRec				mr				= null;
 
 			try {
-				foreach(MemberRec m in this.m_call_number) {
+				foreach(MemberRec m in this.m_member_list) {
 					if(m.partner_handle == partner_handle) {
 						mr		= m;
 					}
@@ -1402,10 +1402,10 @@ namespace Norlalio.Network.IPVoice {
 						if(mr == null) {
 							mr					= new MemberRec();
 							mr.partner_handle	= word_list[0];
-							this.m_call_number.Add(mr);
+							this.m_member_list.Add(mr);
 
 							if(!SkypeSendCommand(Skype_AlterApplication + Skype_ApplicationName + " " + Skype_WordCONNECT + " " + mr.partner_handle)) {
-								this.m_call_number.Remove(mr);
+								this.m_member_list.Remove(mr);
 								throw new Exception(this.m_last_error);
 							}
 						}
@@ -1424,15 +1424,15 @@ namespace Norlalio.Network.IPVoice {
 			bool					sent			= true;
 			try {
 				// With fewer than two members there is no other participant to share with.
-				if(this.m_call_number.Count < 2) return;
-				foreach(MemberRec mr in this.m_call_number) {
+				if(this.m_member_list.Count < 2) return;
+				foreach(MemberRec mr in this.m_member_list) {
 					if(mr.partner_handle.Length > 0) {
 						sb.Append(mr.partner_handle + ":" + mr.stream_number + ":" + mr.call_number + ";");
 					}
 				}
 
 				//- 一斉メッセージにアンサー。ホストからの送信
-				foreach(MemberRec mr in this.m_call_number) {
+				foreach(MemberRec mr in this.m_member_list) {
 					command					= Skype_AlterApplication
 											+ Skype_ApplicationName + " " + Skype_WordDatagram + " "
 											+ mr.partner_handle + ":"+ mr.stream_number
@@ -1462,7 +1462,7 @@ namespace Norlalio.Network.IPVoice {
 		/// </summary>
 		protected void SetStatus(string handle, long status) {
 			try {
-				foreach(MemberRec mr in m_call_number) {
+				foreach(MemberRec mr in m_member_list) {
 					if(handle == mr.partner_handle) {
 						mr.status = status;
 						break;
@@ -1477,7 +1477,7 @@ namespace Norlalio.Network.IPVoice {
 		}
 		protected void SetConectedTimeWithHandle(string handle, long time) {
 			try {
-				foreach(MemberRec mr in m_call_number) {
+				foreach(MemberRec mr in m_member_list) {
 					if(handle == mr.partner_handle) {
 						mr.connected_time = time;
 						break;
@@ -1492,7 +1492,7 @@ namespace Norlalio.Network.IPVoice {
 		}
 		protected void SetConectedTimeWithNumber(string number, long time) {
 			try {
-				foreach(MemberRec mr in m_call_number) {
+				foreach(MemberRec mr in m_member_list) {
 					if(number == mr.call_number) {
 						mr.connected_time = time;
 						break;
@@ -1510,7 +1510,7 @@ namespace Norlalio.Network.IPVoice {
 
 			try {
 				this.ClearLastError();
-				foreach(MemberRec mr in this.m_call_number) {
+				foreach(MemberRec mr in this.m_member_list) {
 					if(number == mr.call_number) {
 						handle = mr.partner_handle;
 						break;
@@ -1532,7 +1532,7 @@ namespace Norlalio.Network.IPVoice {
 		/// matching.
 		/// </summary>
 		public ArrayList GetMemberList() {
-			return m_call_number;
+			return m_member_list;
 		}
 		public void SetTimeout(int timeout) {
 			m_timeout		= timeout;
@@ -1574,7 +1574,7 @@ namespace Norlalio.Network.IPVoice {
 			none					= 0xffff
 		}
 		public void ClearMemberList() {
-			this.m_call_number.Clear();
+			this.m_member_list.Clear();
 		}
 		/// <summary>
 		/// This clears the id, and the CURRENTUSERHANDLE reply refills it through WndProc during
@@ -1642,7 +1642,7 @@ namespace Norlalio.Network.IPVoice {
 		/// </summary>
 		public bool IsCall() {
 			if(IsConnect()) {
-				if(m_call_number.Count > 0) {
+				if(m_member_list.Count > 0) {
 					return true;
 				} else {
 					return false;
